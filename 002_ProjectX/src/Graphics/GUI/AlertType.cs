@@ -1,0 +1,16 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using ProjectX.Graphics;
+using ProjectX.Netcode;
+
+namespace ProjectX.Graphics.GUI
+{
+    /// <summary>
+    /// The kinds of alert the flag HUD shows.
+    /// </summary>
+    public enum AlertType
+    {
+        Kill,
+        Capture
+    }
+}

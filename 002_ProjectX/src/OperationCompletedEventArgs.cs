@@ -1,0 +1,17 @@
+using System;
+
+namespace ProjectX
+{
+    /// <summary>
+    /// Event data that carries the IAsyncResult of a finished asynchronous operation.
+    /// </summary>
+    class OperationCompletedEventArgs : EventArgs
+    {
+        public IAsyncResult AsyncResult { get; set; }
+
+        public OperationCompletedEventArgs(IAsyncResult asyncResult)
+        {
+            this.AsyncResult = asyncResult;
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using Bitkid.ContentManagement;
+
+namespace ProjectX.ScreenManagment
+{
+    /// <summary>
+    /// Lifecycle of a screen during its transitions.
+    /// </summary>
+    public enum ScreenState
+    {
+        TransitionOn,
+        Active,
+        TransitionOff,
+        Hidden,
+    }
+}

@@ -560,7 +560,7 @@ namespace Discord.SkeletalAnimation
                         {
                             if (_defaultRotation != Rotation)
                             {
-                                _rotation = Utility.TurnTo(_defaultRotation, _rotation, 0.05f);
+                                _rotation = Utility.TurnTo(_rotation, _defaultRotation, 0.05f);
                                 updateRotation = true;
                             }
                             else
@@ -592,7 +592,7 @@ namespace Discord.SkeletalAnimation
                                     //If we are too close, snap it and dont perform the animation!
                                     if (angleDiff > 0.5f)
                                     {
-                                        _rotation = Utility.TurnTo(rot, _rotation, 0.05f);
+                                        _rotation = Utility.TurnTo(_rotation, rot, 0.05f);
                                     }
                                     else
                                         _rotation = rot;

@@ -295,6 +295,14 @@ namespace Discord.SkeletalAnimation
         }
 
         /// <summary>
+        /// Plays from the start.
+        /// </summary>
+        public void Play()
+        {
+            Play(true);
+        }
+
+        /// <summary>
         /// Without reset, play resumes from the current tick and frame but drops the Reverse,
         /// Priority and PlayTo flags.
         /// </summary>

@@ -211,7 +211,7 @@ namespace ProjectX
 			// polygon and only hits Cat13 or Cat1.
 			segment.P2 = new Vector2(tmp.X + 1, tmp.Y+halfHeight);
 
-			var hit = GlobalShare.CollisionEngine.RaycastOne(segment, ref traction, ref normal, Body.Polygons[0], 
+			var hit = GlobalShare.CollisionEngine.RaycastOne(segment, out traction, out normal, Body.Polygons[0], 
 			                                                   CollisionCatagory.Cat13 | CollisionCatagory.Cat1);
 
 			// traction is the hit fraction along the segment. 0.5 gives the midpoint of P1 and P2.
@@ -413,7 +413,7 @@ namespace ProjectX
 
 			LocalNetworkGamer gamer = World.NetworkSession.Host as LocalNetworkGamer;
 			
-			World.PacketWriter.Write((byte)PacketTypes.Flag);
+			World.PacketWriter.Write((byte)World.PacketTypes.Flag);
 			World.PacketWriter.Write((byte)Team);
 			World.PacketWriter.Write((byte)FlagPacketTypes.Pickup);
 			World.PacketWriter.Write((byte)World.GetPlayerIndex(playerData));
@@ -434,7 +434,7 @@ namespace ProjectX
 			
 			LocalNetworkGamer gamer = World.NetworkSession.Host as LocalNetworkGamer;
 			
-			World.PacketWriter.Write((byte)PacketTypes.Flag);
+			World.PacketWriter.Write((byte)World.PacketTypes.Flag);
 			World.PacketWriter.Write((byte)Team);
 			World.PacketWriter.Write((byte)FlagPacketTypes.Return);
 			World.PacketWriter.Write((byte)World.GetPlayerIndex(playerData));
@@ -454,7 +454,7 @@ namespace ProjectX
 			HalfVector2 hv = new HalfVector2(dropPosition);
 			LocalNetworkGamer gamer = World.NetworkSession.Host as LocalNetworkGamer;
 
-			World.PacketWriter.Write((byte)PacketTypes.Flag);
+			World.PacketWriter.Write((byte)World.PacketTypes.Flag);
 			World.PacketWriter.Write((byte)Team);
 			World.PacketWriter.Write((byte)FlagPacketTypes.Drop);
 			World.PacketWriter.Write((byte)World.GetPlayerIndex(playerData));
@@ -474,7 +474,7 @@ namespace ProjectX
 
 			LocalNetworkGamer gamer = World.NetworkSession.Host as LocalNetworkGamer;
 
-			World.PacketWriter.Write((byte)PacketTypes.Flag);
+			World.PacketWriter.Write((byte)World.PacketTypes.Flag);
 			World.PacketWriter.Write((byte)Team);
 			World.PacketWriter.Write((byte)FlagPacketTypes.Score);
 			World.PacketWriter.Write((byte)World.GetPlayerIndex(playerData));
@@ -594,8 +594,8 @@ namespace ProjectX
 			{
 				// XP needs an opponent: more than one AI soldier offline, or online a public
 				// session or one with more than one gamer.
-				bool eligible = (World.WorldType == WorldTypes.Local && World.AImanager.Soldiers.Count > 1) ||
-				   	        (World.WorldType != WorldTypes.Local && (!World.IsPrivate || World.NetworkSession.AllGamers.Count > 1));
+				bool eligible = (World.WorldType == WorldType.SinglePlayer && World.AImanager.Soldiers.Count > 1) ||
+				   	        (World.WorldType != WorldType.SinglePlayer && (!World.IsPrivate || World.NetworkSession.AllGamers.Count > 1));
 				
 				if(eligible)
 				{

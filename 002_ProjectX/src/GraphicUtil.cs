@@ -31,7 +31,7 @@ namespace ProjectX
         public static Sprite Rank5;
 
         public static StringBuilder Buttonbuilder = new StringBuilder();
-        public static Color GetAlpha(Color c, float Alpha)
+        public static Color GetAlpha(this Color c, float Alpha)
         {
             // Zero alpha returns fully transparent black regardless of the blend state.
             if (Alpha == 0)
@@ -53,7 +53,7 @@ namespace ProjectX
                 return c;
             }
         }
-        public static Color GetAlpha(Color c, byte Alpha)
+        public static Color GetAlpha(this Color c, byte Alpha)
         {
             if (Alpha == 0)
                 return new Color(0, 0, 0, 0);
@@ -69,7 +69,7 @@ namespace ProjectX
                 return c;
             }          
         }
-        public static Color GetAlpha(Color c, int Alpha)
+        public static Color GetAlpha(this Color c, int Alpha)
         {
             if (Alpha == 0)
                 return new Color(0, 0, 0, 0);

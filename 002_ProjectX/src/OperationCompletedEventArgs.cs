@@ -1,11 +1,11 @@
 using System;
 
-namespace ProjectX
+namespace ProjectX.ScreenManagment.Screens
 {
     /// <summary>
     /// Event data that carries the IAsyncResult of a finished asynchronous operation.
     /// </summary>
-    class OperationCompletedEventArgs : EventArgs
+    public class OperationCompletedEventArgs : EventArgs
     {
         public IAsyncResult AsyncResult { get; set; }
 

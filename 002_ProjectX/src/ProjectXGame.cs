@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework.Input;
 using System;
 using System.IO;
 using ProjectX.Audio;
-using bitkidEngine;
 using EasyStorage;
 using Microsoft.Xna.Framework.Storage;
 using ProjectX.ScreenManagment;

@@ -19,7 +19,6 @@ using Discord.SkeletalAnimation;
 using ProjectX.Gameplay.Entity;
 using ProjectX.Gameplay.Soldier;
 using ProjectX.Weapons;
-using ProjectX.Weapons.Projectiles;
 using ProjectX.ScreenManagment;
 using ProjectX.ScreenManagment.Screens;
 using ProjectX.Entity.AI;

@@ -142,6 +142,14 @@ namespace Discord.Collisions
 		}
 
 		/// <summary>
+		/// The nearest hit of any category.
+		/// </summary>
+		public Polygon RaycastOne(Segment segment, out float lambda, out Vector2 normal, Polygon userData)
+		{
+			return RaycastOne(segment, out lambda, out normal, userData, (CollisionCatagory)~0);
+		}
+
+		/// <summary>
 		/// Copies the last ray test of each hit into OutPolies and stops at the first empty slot.
 		/// </summary>
 		public int RaycastOne(Segment segment, Polygon userData, CollisionCatagory type, int maxCount)

@@ -2,8 +2,6 @@ using Discord;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using ProjectX.Gameplay.Items;
-using ProjectX.Gameplay.Items.Weapons;
 using ProjectX.Gameplay.Soldier;
 using System;
 using System.Collections.Generic;

@@ -230,7 +230,7 @@ namespace ProjectX.Entity
 
                     LocalNetworkGamer gamer = GlobalShare.world.NetworkSession.LocalGamers[0];
 
-                    GlobalShare.world.PacketWriter.Write((byte)PacketType.Entity_PickedupPack);
+                    GlobalShare.world.PacketWriter.Write((byte)World.PacketTypes.Pack);
                     // The packet is the type byte followed by the picker's player index as one
                     // byte.
                     GlobalShare.world.PacketWriter.Write((byte)GlobalShare.world.GetPlayerIndex(s.PlayerData));
@@ -345,7 +345,7 @@ namespace ProjectX.Entity
             Segment raycastSegment;
             raycastSegment.P1 = p1;
             raycastSegment.P2 = p2;
-            Polygon p = GlobalShare.CollisionEngine.RaycastOne(raycastSegment, ref oldFraction, out incomingPos, body.Polygons[0], CollisionCatagory.Cat3 | CollisionCatagory.Cat12);
+            Polygon p = GlobalShare.CollisionEngine.RaycastOne(raycastSegment, out oldFraction, out incomingPos, body.Polygons[0], CollisionCatagory.Cat3 | CollisionCatagory.Cat12);
 
             // The hit point is interpolated from the fraction along the segment that RaycastOne
             // returned.

@@ -98,7 +98,7 @@ namespace ProjectX.Gameplay
             if (m >= world.WinningScore || world.TotalElapsedTime > world.MaxTime)
             {
                 world.GameWon = true;
-                world.PacketWriter.Write((byte)DataPacketType.GameHasBeenWon);
+                world.PacketWriter.Write((byte)World.PacketTypes.GameWon);
                 // The packet order is the type byte, then the winner index or -1, then the bot
                 // flag. Receivers must read the fields in this same order.
                 world.PacketWriter.Write((n > 1) ? -1 : p);
@@ -135,7 +135,7 @@ namespace ProjectX.Gameplay
                 t = Team.None;
 
             world.GameWon = true;
-            world.PacketWriter.Write((byte)DataPacketType.GameHasBeenWon);
+            world.PacketWriter.Write((byte)World.PacketTypes.GameWon);
             // The team is narrowed to a byte and then written as an int, so readers expect four
             // bytes.
             world.PacketWriter.Write((int)(byte)t);
@@ -156,7 +156,7 @@ namespace ProjectX.Gameplay
                     if (!world.SuddenDeath)
                     {
                         world.SuddenDeath = true;
-                        world.PacketWriter.Write((byte)DataPacketType.SuddenDeath);
+                        world.PacketWriter.Write((byte)World.PacketTypes.SuddenDeath);
                         ((LocalNetworkGamer)world.NetworkSession.Host).SendData(world.PacketWriter, SendDataOptions.ReliableInOrder);
                     }
                     else
@@ -164,7 +164,7 @@ namespace ProjectX.Gameplay
                         if (!PlayersLeftOnTeam(Team.Red, world))
                         {
                             world.GameWon = true;
-                            world.PacketWriter.Write((byte)DataPacketType.GameHasBeenWon);
+                            world.PacketWriter.Write((byte)World.PacketTypes.GameWon);
                             world.PacketWriter.Write((int)(byte)Team.Green);
                             ((LocalNetworkGamer)world.NetworkSession.Host).SendData(world.PacketWriter, SendDataOptions.ReliableInOrder);
                         }
@@ -172,7 +172,7 @@ namespace ProjectX.Gameplay
                         if (!PlayersLeftOnTeam(Team.Green, world))
                         {
                             world.GameWon = true;
-                            world.PacketWriter.Write((byte)DataPacketType.GameHasBeenWon);
+                            world.PacketWriter.Write((byte)World.PacketTypes.GameWon);
                             world.PacketWriter.Write((int)(byte)Team.Red);
                             ((LocalNetworkGamer)world.NetworkSession.Host).SendData(world.PacketWriter, SendDataOptions.ReliableInOrder);
                         }
@@ -227,7 +227,7 @@ namespace ProjectX.Gameplay
                 t = Team.None;
 
             world.GameWon = true;
-            world.PacketWriter.Write((byte)DataPacketType.GameHasBeenWon);
+            world.PacketWriter.Write((byte)World.PacketTypes.GameWon);
             world.PacketWriter.Write((int)(byte)t);
             ((LocalNetworkGamer)world.NetworkSession.Host).SendData(world.PacketWriter, SendDataOptions.ReliableInOrder);
         }

@@ -54,7 +54,7 @@ namespace ProjectX.ScreenManagment
             var pulsate = ((float) Math.Sin(gameTime.TotalGameTime.TotalSeconds*6) + 1)/MathHelper.Pi;
             Color k = ColorScheme.RedTeamColor;
             k.A = TransitionAlpha;
-            Color redTeamColor = new Color(255, 255, 255, TransitionAlpha);
+            Color redTeamColor = new Color(255, 255, 255, (int)TransitionAlpha);
             Color e = Color.Lerp(k, redTeamColor, pulsate);
 
             // Center the text in the viewport.
@@ -70,7 +70,7 @@ namespace ProjectX.ScreenManagment
             // The second line sits one scaled line spacing plus 10 px below the title.
             base1.Y = mainpos.Y + ScreenManager.Font.LineSpacing * msgScale + 10;
             // Fade the text to alpha during transitions.
-            Color usageColor = new Color(255, 255, 255, TransitionAlpha);
+            Color usageColor = new Color(255, 255, 255, (int)TransitionAlpha);
             // Band height eases with TransitionAlpha out of 255, reaching 145 px when fully shown,
             // and is centred 60 px below the title.
             int bandheight = (int) Cubic.EaseIn(TransitionAlpha, 0, 145, 255);
@@ -80,7 +80,7 @@ namespace ProjectX.ScreenManagment
             var pot = new Rectangle(0, ypos - offset, 1280, bandheight);
             // The grey outline is drawn one pixel larger on each side than the black band.
             ScreenManager.DrawRectangle(spritebatch, new Rectangle(0, (ypos - offset) - 1, 1280, (bandheight + 2)),
-                new Color(80, 80, 80, TransitionAlpha));
+                new Color(80, 80, 80, (int)TransitionAlpha));
             GraphicUtil.DrawRectangle(spritebatch, pot, new Color(0, 0, 0));
             spritebatch.DrawString(ScreenManager.Font, message1, mainpos, e, 0, Vector2.Zero, msgScale, SpriteEffects.None,
                 1);

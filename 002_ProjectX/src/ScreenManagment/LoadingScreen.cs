@@ -176,7 +176,7 @@ namespace ProjectX.ScreenManagment
                 var Origin = new Vector2(busySource.Width / 2, busySource.Height / 2);
                 // The icon turns 4 radians per second of total game time.
                 var rotation = (float) gameTime.TotalGameTime.TotalSeconds * 4;
-                GraphicUtil.DrawRectangle(screenSpriteBatch, new Rectangle(0, 0, GlobalShare.RESOLUTION_X, GlobalShare.RESOLUTION_Y), new Color(0, 0, 0, 255));
+                GraphicUtil.DrawRectangle(screenSpriteBatch, new Rectangle(0, 0, GlobalShare.NativeResolution.X, GlobalShare.NativeResolution.Y), new Color(0, 0, 0, 255));
 
                 color = new Color((int)255, (int)255, (int)255, (int)TransitionAlpha);
 

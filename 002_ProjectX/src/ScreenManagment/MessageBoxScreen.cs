@@ -87,7 +87,7 @@ namespace ProjectX.ScreenManagment
                 if (lines > 0) numLines++;
             }
 
-            textPosition = new Vector2((GlobalShare.RESOLUTION_X - textSize.X) / 2f, 250);
+            textPosition = new Vector2((GlobalShare.NativeResolution.X - textSize.X) / 2f, 250);
             // Example: textSize.Y 60 and 2 lines give usageY = 250 + 60 + 20 = 330.
             usageY = textPosition.Y + numLines * textSize.Y / 2 + 20;
         }
@@ -200,7 +200,7 @@ namespace ProjectX.ScreenManagment
             // The box grows equally up and down about textPosition.Y + 55.
             var boxPosY = (int) textPosition.Y + 55;
             var boxRect = new Rectangle(0,
-                boxPosY - halfAlpha, GlobalShare.RESOLUTION_X, alpha);
+                boxPosY - halfAlpha, GlobalShare.NativeResolution.X, alpha);
 
             GraphicUtil.DrawRectangle(spritebatch, boxRect, new Color(0, 0, 0));
 

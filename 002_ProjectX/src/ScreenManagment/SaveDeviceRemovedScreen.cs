@@ -107,11 +107,11 @@ namespace ProjectX.ScreenManagment
 
             var boxPosY = (int) textPosition.Y + 60;
             var boxRect = new Rectangle(0,
-                boxPosY - halfAlpha, GlobalShare.RESOLUTION_X, alpha);
+                boxPosY - halfAlpha, GlobalShare.NativeResolution.X, alpha);
 
             // The gray rectangle is one pixel taller at top and bottom and is drawn first, so the
             // black box on top leaves a thin gray border.
-            ScreenManager.DrawRectangle(spritebatch, new Rectangle(0, boxPosY - halfAlpha - 1, GlobalShare.RESOLUTION_X, alpha + 2), new Color((int)80, (int)80, (int)80, (int)TransitionAlpha));
+            ScreenManager.DrawRectangle(spritebatch, new Rectangle(0, boxPosY - halfAlpha - 1, GlobalShare.NativeResolution.X, alpha + 2), new Color((int)80, (int)80, (int)80, (int)TransitionAlpha));
             GraphicUtil.DrawRectangle(spritebatch, boxRect, new Color(0, 0, 0));
 
             spritebatch.DrawString(ScreenManager.Font, message1, textPosition, color, 0, Vector2.Zero, scale, SpriteEffects.None, 1);

@@ -344,7 +344,7 @@ namespace ProjectX.ScreenManagment
         {
             Viewport viewport = GraphicsDevice.Viewport;
 
-            SpriteBatch.Draw(blankTexture, new Rectangle(0,0, viewport.Width, viewport.Height), new Color(0, 0, 0, (byte)alpha));
+            SpriteBatch.Draw(blankTexture, new Rectangle(0,0, viewport.Width, viewport.Height), new Color(0, 0, 0, (int)(byte)alpha));
         }
 
     }

@@ -1,4 +1,3 @@
-using Bitkid.ContentManagement;
 
 namespace ProjectX.ScreenManagment
 {

@@ -2,7 +2,6 @@ using Discord;
 using Discord.Collisions;
 using Discord.Collisions.Common;
 using Discord.Particles;
-using Discord.Sprites;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
@@ -291,7 +290,7 @@ namespace ProjectX.Weapons
                 {
                     // The owner and team-mates never stop the grenade, but only when the game type
                     // has teams.
-                    if (soldier == Owner || (GlobalShare.world.GameType != GameType.None && soldier.PlayerData.Team == Owner.PlayerData.Team))
+                    if (soldier == Owner || (GlobalShare.world.GameType != GameType.Deathmatch && soldier.PlayerData.Team == Owner.PlayerData.Team))
                         return false;
                 }
             }
@@ -354,7 +353,7 @@ namespace ProjectX.Weapons
                 Owner.Damage(Owner, DamageType.Grenade, 100);
                 return true;
             }
-            if (GlobalShare.world.GameType != GameType.None)
+            if (GlobalShare.world.GameType != GameType.Deathmatch)
             {
                 var soldier = p._body.Tag as Soldier;
                 if (soldier != null)

@@ -4,10 +4,8 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Discord;
 using Discord.Collisions;
-using XNAssets.Prefabs;
 using ProjectX.Audio;
 using ProjectX.Gameplay.Soldier;
-using Discord.Sprites;
 using Discord.Particles;
 
 namespace ProjectX.Weapons
@@ -131,7 +129,7 @@ namespace ProjectX.Weapons
 
                         // Team-mates and invincible soldiers let the tracer fly on without taking
                         // damage.
-                        if ((GlobalShare.world.GameType != GameType.None && p.PlayerData.Team == Owner.PlayerData.Team) || p.IsInvincible)
+                        if ((GlobalShare.world.GameType != GameType.Deathmatch && p.PlayerData.Team == Owner.PlayerData.Team) || p.IsInvincible)
                             kill = false;
                         if (p != Owner && kill)
                         {

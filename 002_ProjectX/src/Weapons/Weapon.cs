@@ -136,7 +136,7 @@ namespace ProjectX.Weapons
 
 
 
-        public SkeletalAnimation.Attachment Attachment { get; protected set; }
+        public Discord.SkeletalAnimation.Attachment Attachment { get; protected set; }
         public Vector2 Position { get { return Attachment.Position; } }
 
 
@@ -345,7 +345,7 @@ namespace ProjectX.Weapons
 
             // This ray only spans shoulder to muzzle. It catches a target or wall touching the
             // barrel that a projectile spawned at the muzzle would skip past.
-            Polygon poly = GlobalShare.CollisionEngine.RaycastOne(seg, ref time, out normal, Soldier.UpperBodyHitbox,                 CollisionCatagory.Bullet);
+            Polygon poly = GlobalShare.CollisionEngine.RaycastOne(seg, out time, out normal, Soldier.UpperBodyHitbox,                 CollisionCatagory.Bullet);
 
             if (poly == null)
                 return null;
@@ -832,7 +832,7 @@ namespace ProjectX.Weapons
 
             Vector2 intersectionNormal;
 
-            Polygon poly = GlobalShare.CollisionEngine.RaycastOne(seg, ref time, out intersectionNormal,
+            Polygon poly = GlobalShare.CollisionEngine.RaycastOne(seg, out time, out intersectionNormal,
                 Soldier.Body.Polygons[0], CollisionCatagory.Bullet);
 
             // A miss uses the far end of the ray, so the beam still draws its full length.
@@ -1036,9 +1036,9 @@ namespace ProjectX.Weapons
             Loader.LoadTextureFromDecalPrefab(GlobalShare.SharedContent, "crossHair", out srcCrossHire, out temp);
             CrossHireTexture = temp;
 
-            GrenadeThrow = SkeletalAnimation.xml.OpenAnimation(sold.Skeleton, Utility.GetXMLPath("Content/Animations/grenade_throw.an"));
-            GrenadeGetOut = SkeletalAnimation.xml.OpenAnimation(sold.Skeleton, Utility.GetXMLPath("Content/Animations/grenade_getout.an"));
-            GrenadeAim = SkeletalAnimation.xml.OpenAnimation(sold.Skeleton, Utility.GetXMLPath("Content/Animations/grenade_aim.an"));
+            GrenadeThrow = Discord.SkeletalAnimation.xml.OpenAnimation(sold.Skeleton, Utility.GetXMLPath("Content/Animations/grenade_throw.an"));
+            GrenadeGetOut = Discord.SkeletalAnimation.xml.OpenAnimation(sold.Skeleton, Utility.GetXMLPath("Content/Animations/grenade_getout.an"));
+            GrenadeAim = Discord.SkeletalAnimation.xml.OpenAnimation(sold.Skeleton, Utility.GetXMLPath("Content/Animations/grenade_aim.an"));
 
 
 
@@ -1099,7 +1099,7 @@ namespace ProjectX.Weapons
         #endregion
         #region Misc
 
-        Collisions.QueryMethod CachedQueryMethod;
+        Discord.Collisions.QueryMethod CachedQueryMethod;
         private bool MelleHit(Polygon obj)
         {
 
@@ -1110,7 +1110,7 @@ namespace ProjectX.Weapons
             {
 
                 // Outside free-for-all, teammates are ignored and the query continues.
-                if (GlobalShare.world.GameType != GameType.FFA)
+                if (GlobalShare.world.GameType != GameType.Deathmatch)
                     if (sold.PlayerData.Team == Soldier.PlayerData.Team) return false;
 
                 sold.Damage(Soldier, DamageType.Melee, 200f);

@@ -1,17 +1,12 @@
 namespace ProjectX.Weapons
 {
     using Audio;
-    using Collisions;
     using Discord;
     using Discord.Particles;
     using Discord.SkeletalAnimation;
     using Graphics.Debris;
     using Microsoft.Xna.Framework;
-    using ProjectX.Content;
     using ProjectX.Gameplay.Soldier;
-    using ProjectX.Net.Messages;
-    using ProjectX.Particles;
-    using SkeletalAnimation;
     using System;
 
     // ReSharper disable once InconsistentNaming
@@ -142,12 +137,12 @@ namespace ProjectX.Weapons
                 // gives 0 crouched and 0.03 walking.
                 switch (Soldier.StateMachine.CurrentState.State)
                 {
-                    case Soldier.Soldier_State.Crouching:
+                    case Soldier_State.Crouching:
                         accruacy -= 0.02f;
                         if (accruacy < 0)
                             accruacy = 0;
                         break;
-                    case Soldier.Soldier_State.Walking:
+                    case Soldier_State.Walking:
                     accruacy += 0.02f;
                         break;
                 }
@@ -168,7 +163,7 @@ namespace ProjectX.Weapons
 
             // The hand rotation is in facing-right space, so X is mirrored for left-facing
             // soldiers.
-            if (Soldier.FacingDirection == Soldier.Facing.Left)
+            if (Soldier.FacingDirection == Facing.Left)
             {
                 AimingVector.X = -AimingVector.X;
             }
@@ -188,7 +183,7 @@ namespace ProjectX.Weapons
 
             var rotation = Soldier.RightHand.Rotation;
 
-            if (Soldier.FacingDirection == Soldier.Facing.Left)
+            if (Soldier.FacingDirection == Facing.Left)
             {
                 rotation = -rotation;
             }

@@ -1,14 +1,9 @@
 namespace ProjectX.Weapons
 {
     using Audio;
-    using Collisions;
     using Graphics;
     using Gameplay.Soldier;
     using Graphics.Debris;
-    using Particles;
-    using Helpers;
-    using ProjectX.Content;
-    using SkeletalAnimation;
     using Discord;
     using Discord.SkeletalAnimation;
 

@@ -1,14 +1,9 @@
 namespace ProjectX.Weapons
 {
     using Audio;
-    using Collisions;
     using Graphics;
     using Gameplay.Soldier;
     using Graphics.Debris;
-    using Particles;
-    using Content;
-    using Helpers;
-    using SkeletalAnimation;
     using Discord;
     using Discord.Particles;
     using Discord.SkeletalAnimation;
@@ -133,7 +128,7 @@ namespace ProjectX.Weapons
         {
             var rotation = Soldier.RightHand.Rotation;
 
-            if (Soldier.FacingDirection == Soldier.Facing.Left)
+            if (Soldier.FacingDirection == Facing.Left)
             {
                 rotation = -rotation;
             }

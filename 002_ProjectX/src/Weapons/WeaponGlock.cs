@@ -1,15 +1,11 @@
 namespace ProjectX.Weapons
 {
     using Audio;
-    using Collisions;
     using Discord;
     using Discord.Particles;
     using Discord.SkeletalAnimation;
     using Graphics.Debris;
     using Gameplay.Soldier;
-    using Particles;
-    using ProjectX.Content;
-    using SkeletalAnimation;
 
     using Microsoft.Xna.Framework;
 
@@ -155,7 +151,7 @@ namespace ProjectX.Weapons
 
                 if (AimingVector.X == 0 && AimingVector.Y == 0)
                 {
-                    if (Soldier.FacingDirection == Soldier.Facing.Left)
+                    if (Soldier.FacingDirection == Facing.Left)
                     {
                         AimingVector.X = -1;
                     }
@@ -169,7 +165,7 @@ namespace ProjectX.Weapons
             {
                 AimingVector = Utility.RadiansToVector2(Soldier.RightHand.Rotation);
 
-                if (Soldier.FacingDirection == Soldier.Facing.Left)
+                if (Soldier.FacingDirection == Facing.Left)
                 {
                     AimingVector.X = -AimingVector.X;
                 }
@@ -178,7 +174,7 @@ namespace ProjectX.Weapons
             // Ejection points
             var rotation = Soldier.RightHand.Rotation;
 
-            if (Soldier.FacingDirection == Soldier.Facing.Left)
+            if (Soldier.FacingDirection == Facing.Left)
             {
                 rotation = -rotation;
             }
@@ -226,7 +222,7 @@ namespace ProjectX.Weapons
                 var faceDir = _lHand.AnchorPoint.Rotation;
                 var cod = Utility.RadiansToVector2(faceDir);
 
-                if (SoldierData.Soldier.FacingDirection == Soldier.Facing.Left)
+                if (SoldierData.Soldier.FacingDirection == Facing.Left)
                 {
                     cod.X = -cod.X;
                 }

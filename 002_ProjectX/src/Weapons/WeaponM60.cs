@@ -6,7 +6,6 @@ using Discord;
 
 using ProjectX.Weapons;
 using ProjectX.Gameplay;
-using ProjectX.Model;
 
 namespace ProjectX.Weapons
 {

@@ -3,11 +3,9 @@ using System.Linq;
 using Discord;
 using Discord.Collisions;
 using Discord.Debug;
-using Discord.Draw;
 using Discord.Particles;
 using Discord.SkeletalAnimation;
 using Discord.Tween;
-using Discord.Vision;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
@@ -15,7 +13,6 @@ using ProjectX.Gameplay;
 using ProjectX.Gameplay.Soldier;
 using ProjectX.Graphics;
 using ProjectX.Graphics.Debris;
-using ProjectX.Net;
 using ProjectX.Weapons;
 
 namespace ProjectX.Weapons
@@ -452,7 +449,7 @@ namespace ProjectX.Weapons
                 else
                     segment.P2 = Muzzle.WorldPosition.GetVectorFromDistanceAndAngle(-r, -Soldier.RightHand.Rotation);
                 Vector2 op = Vector2.Zero;
-                Polygon pol = GlobalShare.CollisionEngine.RaycastOne(segment, ref t, ref op, Soldier.SoldierPolygon);
+                Polygon pol = GlobalShare.CollisionEngine.RaycastOne(segment, out t, out op, Soldier.SoldierPolygon);
                 Vector2 p = (1 - t)*segment.P1 + t*segment.P2;
                 if (pol != null)
                 {
@@ -500,7 +497,7 @@ namespace ProjectX.Weapons
             segment.P2 = Soldier.CrossHairPositionWorld;
             Vector2 op = Vector2.Zero;
             float t = 0f;
-            Polygon pol = GlobalShare.CollisionEngine.RaycastOne(segment, ref t, ref op, Soldier.SoldierPolygon);
+            Polygon pol = GlobalShare.CollisionEngine.RaycastOne(segment, out t, out op, Soldier.SoldierPolygon);
             if (pol != null)
                 SniperRay = (1 - t) * segment.P1 + t * segment.P2;
             else

@@ -170,7 +170,7 @@ namespace ProjectX.Entity.AI
             // together.
             RespawnTimer = Soldier.RespawnTimerOnDeath + Utility.RandomBetween(1f, 8f);
             SetClass(type);
-            StateMachine.ChangeState(Soldier_State.Respawning);
+            StateMachine.ChangeState(Soldier_State.Dead);
             Initialized = true;
             Position = pos;
         }
@@ -197,7 +197,7 @@ namespace ProjectX.Entity.AI
             AIType = AIType.Aggressive;
             
 
-            StateMachineBehavior.ChangeState(AIState.QuickSelect);
+            StateMachineBehavior.ChangeState(AIState.Agressive);
             Path.Clear();
             Current = _AIManager.FindNearestNode(this);
             if (GlobalShare.world.GameType == GameType.Deathmatch)
@@ -292,8 +292,8 @@ namespace ProjectX.Entity.AI
                 {
                     RespawnTimer = Soldier.RespawnTimerOnDeath;
 
-                    StateMachineBehavior.ChangeState(AIState.Attack);
-                    StateMachineBehavior.AIUnitMovement.ChangeState(AIState.Attack);
+                    StateMachineBehavior.ChangeState(AIState.Agressive);
+                    StateMachineBehavior.AIUnitMovement.ChangeState(AIState.None);
                     Die(LastDamagedBy, false);
                     if (GlobalShare.world.GameType == GameType.CaptureTheFlag)
                     {
@@ -567,7 +567,7 @@ namespace ProjectX.Entity.AI
                         if (dh < rmax)
                         {
                             TargetPack = EnemyTarget.Pack;
-                            StateMachineBehavior.AIUnitMovement.ChangeState(AIState.HealPack);
+                            StateMachineBehavior.AIUnitMovement.ChangeState(AIState.GetPack);
                         }
                     }
                 }
@@ -1014,7 +1014,7 @@ namespace ProjectX.Entity.AI
                 wallChecker1.P2 = Position1;
                 
                 Vector2 n1 = Vector2.Zero;
-                Discord.Collisions.Polygon hitPo1 = GlobalShare.CollisionEngine.RaycastOne(wallChecker1, ref dis1, ref n1, Body.Polygons[0], Discord.Collisions.CollisionCatagory.Cat1);
+                Discord.Collisions.Polygon hitPo1 = GlobalShare.CollisionEngine.RaycastOne(wallChecker1, out dis1, out n1, Body.Polygons[0], Discord.Collisions.CollisionCatagory.Cat1);
                 if (hitPo1 != null)
                 {
                     Storedvisiblity = false;

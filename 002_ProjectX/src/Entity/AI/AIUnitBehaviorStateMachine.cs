@@ -2,7 +2,6 @@ using Discord;
 using Microsoft.Xna.Framework;
 using ProjectX.Gameplay;
 using ProjectX.Gameplay.Soldier;
-using ProjectX.Share;
 
 namespace ProjectX.Entity.AI
 {

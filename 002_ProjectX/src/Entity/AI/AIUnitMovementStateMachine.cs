@@ -3,7 +3,6 @@ using Discord.Pathfinding;
 using Microsoft.Xna.Framework;
 using ProjectX.Gameplay;
 using ProjectX.Gameplay.Soldier;
-using ProjectX.Share;
 
 namespace ProjectX.Entity.AI
 {

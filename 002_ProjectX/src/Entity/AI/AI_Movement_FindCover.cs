@@ -3,7 +3,6 @@ using ProjectX.Gameplay.Soldier;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Discord.Pathfinding;
-using Discord.Polys;
 
 namespace ProjectX.Entity.AI
 {

@@ -1,7 +1,5 @@
 using Discord;
 using Microsoft.Xna.Framework;
-using ProjectX.Gameplay.Items.GameModes;
-using ProjectX.Gameplay.Items.Packs;
 using ProjectX.Gameplay.Soldier;
 
 namespace ProjectX.Entity.AI

@@ -1,6 +1,5 @@
 using Discord;
 using Discord.Pathfinding;
-using Discord.Polys;
 using Microsoft.Xna.Framework;
 using ProjectX.Gameplay;
 using ProjectX.Gameplay.Soldier;

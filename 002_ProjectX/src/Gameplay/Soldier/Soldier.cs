@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Discord.Audio;
 using Discord.Collisions;
 using Discord.Graphics;
 using Discord.Particles;
@@ -693,7 +692,7 @@ namespace ProjectX.Gameplay.Soldier
 			if (query)
 			{
 				_lastRayHitPoly = GlobalShare.CollisionEngine.RaycastOne(ray,
-					ref lambda, ref _rayNormal,
+					out lambda, out _rayNormal,
 					SoldierPolygon, (CollisionCatagory) (32 + PolygonChecker.Platform32));
 
 
@@ -722,7 +721,7 @@ namespace ProjectX.Gameplay.Soldier
 				ray.P2 = new Vector2(_rayCastPoint.X + 1 + offX, _rayCastPoint.Y + RayLength);
 
 				_lastRayHitPoly = GlobalShare.CollisionEngine.RaycastOne(ray,
-					ref lambda, ref _rayNormal,
+					out lambda, out _rayNormal,
 					SoldierPolygon, (CollisionCatagory) (32 + PolygonChecker.Platform32));
 
 				_rayOnEdge = true;
@@ -796,7 +795,7 @@ namespace ProjectX.Gameplay.Soldier
 			var ray = new Segment {P1 = _rayCastPoint, P2 = new Vector2(_rayCastPoint.X + 1, _rayCastPoint.Y - LifeRegenMax)};
 
 			_lastRayHitPoly = GlobalShare.CollisionEngine.RaycastOne(ray,
-				ref lambda, ref _rayNormal,
+				out lambda, out _rayNormal,
 				SoldierPolygon, CollisionCatagory.Wall);
 
 			if (_lastRayHitPoly != null)
@@ -835,7 +834,7 @@ namespace ProjectX.Gameplay.Soldier
 			var ray = new Segment {P1 = Position, P2 = new Vector2(Position.X + add, Position.Y)};
 
 			poly = GlobalShare.CollisionEngine.RaycastOne(ray,
-				ref lambda, ref norm,
+				out lambda, out norm,
 				SoldierPolygon, CollisionCatagory.Ladder);
 
 			LastRayHitPoint = (1 - lambda)*ray.P1 + lambda*ray.P2;
@@ -930,7 +929,7 @@ namespace ProjectX.Gameplay.Soldier
 			switch (StateMachine.CurrentState.State)
 			{
 				case Soldier_State.Standing:
-				case Soldier_State.Running:
+				case Soldier_State.Walking:
 
 					var newCamPos = Position + new Vector2(AimVector.X * 320, AimVector.Y * 170);
 					var lvFrmPlayerToPos = Vector2.Distance(Position, newCamPos);

@@ -1,8 +1,6 @@
 using Discord;
 using Discord.Graphics;
-using Discord.Net;
 using Discord.SkeletalAnimation;
-using Discord.Sounds;
 using Discord.Tween;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
@@ -11,10 +9,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Graphics.PackedVector;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
-using ProjectX.Gameplay.Character;
-using ProjectX.Items;
-using ProjectX.Levels;
-using ProjectX.Render;
 using ProjectX.Weapons;
 using System;
 using System.Collections.Generic;
@@ -94,22 +88,22 @@ namespace ProjectX.Gameplay.Soldier
                     Attributes = new SoldierAttributes(Settings.WalkSpeed_Striker, Settings.RunSpeed_Striker,Settings.ClimbSpeed_Striker,Settings.Armor_Striker,Settings.Shake_hit_Striker);
                     // Weapon types missing from a class's table have no entry. A plain indexer
                     // lookup on them would throw KeyNotFoundException.
-                    WeaponDamageDictionary = new Dictionary<WeaponType, int>() { { WeaponType.AntiMatRifle, 1 },
-                                                                                         { WeaponType.Explosives, 10 }, { WeaponType.FragGrenade, 6 },
-                                                                                         { WeaponType.FlashGrenade, 4 }, { WeaponType.AssaultRifle, 12 },
-                                                                                         { WeaponType.HandGun, 3 } };
+                    WeaponDamageDictionary = new Dictionary<WeaponType, int>() { { WeaponType.Sniper, 1 },
+                                                                                         { WeaponType.SAW, 10 }, { WeaponType.Autoglock, 6 },
+                                                                                         { WeaponType.RagingBull, 4 }, { WeaponType.M4, 12 },
+                                                                                         { WeaponType.Hk45, 3 } };
                     break;
                 case SoldierType.Grunt:
                     Attributes = new SoldierAttributes(Settings.WalkSpeed_Grunt, Settings.RunSpeed_Grunt, Settings.ClimbSpeed_Grunt, Settings.Armor_Grunt, Settings.Shake_hit_Grunt);
-                    WeaponDamageDictionary = new Dictionary<WeaponType, int>() { { WeaponType.AntiMatRifle, 2 },{ WeaponType.Explosives, 12 },
-                                                                                         { WeaponType.FragGrenade, 10 },{ WeaponType.FlashGrenade, 6 },
-                                                                                         { WeaponType.AssaultRifle, 15 },{ WeaponType.HandGun, 4 } };
+                    WeaponDamageDictionary = new Dictionary<WeaponType, int>() { { WeaponType.Sniper, 2 },{ WeaponType.SAW, 12 },
+                                                                                         { WeaponType.Autoglock, 10 },{ WeaponType.RagingBull, 6 },
+                                                                                         { WeaponType.M4, 15 },{ WeaponType.Hk45, 4 } };
                     break;
                 case SoldierType.Destroyer:
                     Attributes = new SoldierAttributes(Settings.WalkSpeed_Destroyer, Settings.RunSpeed_Destroyer, Settings.ClimbSpeed_Destroyer, Settings.Armor_Destroyer, Settings.Shake_hit_Destroyer);
-                    WeaponDamageDictionary = new Dictionary<WeaponType, int>() { { WeaponType.AntiMatRifle, 3 }, { WeaponType.Explosives, 14 },
-                                                                                         { WeaponType.FragGrenade, 15 },{ WeaponType.FlashGrenade, 8 },
-                                                                                         { WeaponType.AssaultRifle, 18 },{ WeaponType.HandGun, 5 } };
+                    WeaponDamageDictionary = new Dictionary<WeaponType, int>() { { WeaponType.Sniper, 3 }, { WeaponType.SAW, 14 },
+                                                                                         { WeaponType.Autoglock, 15 },{ WeaponType.RagingBull, 8 },
+                                                                                         { WeaponType.M4, 18 },{ WeaponType.Hk45, 5 } };
                     break;
             }
         }

@@ -153,7 +153,7 @@ namespace ProjectX.Gameplay.Soldier
                 throw new ArgumentNullException("packetWriter");
 
             // Known state.
-            packetWriter.Write((byte)NetMessageType.SoldierInput);
+            packetWriter.Write((byte)World.PacketTypes.SoldierInput);
 
             // Left stick.
             var stick_X = 0;

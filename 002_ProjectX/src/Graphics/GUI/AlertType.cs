@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using ProjectX.Graphics;
-using ProjectX.Netcode;
 
 namespace ProjectX.Graphics.GUI
 {

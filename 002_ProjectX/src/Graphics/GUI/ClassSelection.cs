@@ -5,6 +5,7 @@ using Microsoft.Xna.Framework.Input;
 using ProjectX.Graphics.GUI;
 using System;
 using System.Text;
+using PlayerClass = ProjectX.Gameplay.Soldier.SoldierType;
 
 namespace ProjectX.Graphics.GUI
 {
@@ -479,7 +480,7 @@ namespace ProjectX.Graphics.GUI
                     GraphicUtil.DrawRectangle(sb, barRect, new Color(0f, 0f, 0f, .9f));
                     GraphicUtil.RectangleDrawer.Draw(sb, barRect, new Color(0f, 0f, 0f, .8f));
 
-                    GraphicUtil.DrawButton(sb, buttonXConfirmPos, Buttons.A);
+                    GraphicUtil.DrawButton(sb, buttonXConfirmPos, Buttons.A, 0.4f);
                     sb.DrawString(screenManager.Font, markReady, buttonXConfirmTextPos, Color.White, 0, Vector2.Zero, .65f, SpriteEffects.None, 1);
 
                     var colorButtonPos = new Vector2(buttonXConfirmPos.X + 180, buttonXConfirmPos.Y);
@@ -490,7 +491,7 @@ namespace ProjectX.Graphics.GUI
                     // team.
                     if (GlobalShare.world.GameType == GameType.Deathmatch)
                     {
-                        GraphicUtil.DrawButton(sb, colorButtonPos, Buttons.X);
+                        GraphicUtil.DrawButton(sb, colorButtonPos, Buttons.X, 0.4f);
                         sb.DrawString(screenManager.Font, txtColor, textPos, Color.White, 0, Vector2.Zero, .65f, SpriteEffects.None, 1);
 
                         Color col = ColorScheme.GreenTeamColor;

@@ -10,7 +10,6 @@ using Discord.Graphics;
 using ProjectX.Gameplay.Soldier;
 using ProjectX.Gameplay;
 using ProjectX.Weapons;
-using ProjectX.Gameplay.ProgressionLogic;
 
 namespace ProjectX.Graphics.GUI
 {
@@ -695,7 +694,7 @@ namespace ProjectX.Graphics.GUI
 
                 byte alpha = (byte)(killYouAlpha * 255);
 
-                sb.DrawString(font, killYouBuilder, position, new Color(255, 255, 255, alpha), 0, Vector2.Zero, killYouScale, SpriteEffects.None, 1);
+                sb.DrawString(font, killYouBuilder, position, new Color(255, 255, 255, (int)alpha), 0, Vector2.Zero, killYouScale, SpriteEffects.None, 1);
                 // The whole message is drawn first, then the killer's name again in team colour on
                 // top of its white copy. The 15-pixel pull-back lines the overdraw up with the
                 // first pass.

@@ -82,7 +82,7 @@ public class KillAlert : TinyAlert
     {
         if (DisplayTime > MaxDisplayTime - 0.3f) return;
         // In capture-the-flag modes the skull is tinted red, otherwise white.
-        var c = GlobalShare.world.GameType == GameType.Ctf ? Color.Red : Color.White;
+        var c = GlobalShare.world.GameType == GameType.CaptureTheFlag ? Color.Red : Color.White;
         var msgPosition = new Vector2(1220 - TotalMessageLength - GlobalShare.UserOverscanX, CurrentY + GlobalShare.UserOverscanY + 15);
         sb.DrawString(font, Killer, msgPosition, KillerColor * AlphaBlendOut, 0f, Vector2.Zero, Scale, SpriteEffects.None, 1);
         msgPosition.X += killerNameLength * Scale + skullPadding;

@@ -100,7 +100,7 @@ namespace ProjectX.Graphics.GUI
                 yMod -= 1.2f;
                 // Offset to the side the soldier faces: 25 ahead when unflipped, 95 to the other
                 // side when flipped.
-                float xMod = (GlobalShare.LocalPlayer.Soldier.FacingDirection == SpriteEffects.None) ? 25 : -95;
+                float xMod = (GlobalShare.LocalPlayer.Soldier.FacingDirection == Gameplay.Soldier.Facing.Right) ? 25 : -95;
                 Vector2 subTarget = new Vector2(GlobalShare.LocalPlayer.Soldier.Position.X + xMod, GlobalShare.LocalPlayer.Soldier.Position.Y + yMod);
 
                 float distance = Vector2.Distance(subTarget, Position);

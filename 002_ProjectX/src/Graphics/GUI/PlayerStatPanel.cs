@@ -33,7 +33,7 @@ namespace ProjectX.Graphics.GUI
             blackBar = GlobalShare.SharedContent.Load<Texture2D>("Textures/HUD/blackBar1");
 
             card = new Discord.Graphics.SpriteBox(
-                Graphics.GUI.Loader.LoadTextureFromDecalPrefab(GlobalShare.SharedContent, "endResultsBack"),
+                Loader.LoadTextureFromDecalPrefab(GlobalShare.SharedContent, "endResultsBack"),
                 new Vector2(810, 103), 300);
 
            // The gamer picture is only read when profile viewing is not blocked. Otherwise

@@ -204,8 +204,8 @@ namespace ProjectX.ScreenManagment.Screens {
       spritebatch.Draw(redStrikerTexture, new Vector2(550, 140), srcredStrikerTexture, Color.White, 0, Vector2.Zero, 1f, SpriteEffects.FlipHorizontally, 1);
 
       int pressAY = 450;
-      this.ScreenManager.DrawRectangle(spritebatch, new Rectangle(0, pressAY, 1280, 58), new Color(80, 80, 80, TransitionAlpha));
-			GraphicUtil.DrawRectangle(spritebatch, new Rectangle(0, pressAY + 1, 1280, 58 - 2), new Color(0, 0, 0, TransitionAlpha));
+      this.ScreenManager.DrawRectangle(spritebatch, new Rectangle(0, pressAY, 1280, 58), new Color(80, 80, 80, (int)TransitionAlpha));
+			GraphicUtil.DrawRectangle(spritebatch, new Rectangle(0, pressAY + 1, 1280, 58 - 2), new Color(0, 0, 0, (int)TransitionAlpha));
 
       // Sin plus one spans 0 to 2, so this ranges 0 to about 0.64 and the colour never reaches
       // full gray; one pulse takes about 1.05 seconds.
@@ -219,8 +219,8 @@ namespace ProjectX.ScreenManagment.Screens {
       float x = this.ScreenManager.Font.MeasureString(directions).X / 2 * 0.9f;
       spritebatch.DrawString(this.ScreenManager.Font, directions, new Vector2(320 * 2 - x, pressAY - 4), newColor, 0, Vector2.Zero, 0.9f, SpriteEffects.None, 1);
 
-      spritebatch.Draw(this.ScreenManager.gameLogoTexture, new Vector2(320 * 2, this.ScreenManager.LogoPosition.Y + 10), this.ScreenManager.srcgameLogoTexture, new Color(255, 255, 255, TransitionAlpha), 0, this.ScreenManager.LogoOrigin, 1.25f, SpriteEffects.None, 1f);
-      spritebatch.Draw(this.ScreenManager.botwarTexture, new Vector2(312, 65 * 3), null, new Color(255, 255, 255, TransitionAlpha), 0, Vector2.Zero, 1.1f, SpriteEffects.None, 1f);
+      spritebatch.Draw(this.ScreenManager.gameLogoTexture, new Vector2(320 * 2, this.ScreenManager.LogoPosition.Y + 10), this.ScreenManager.srcgameLogoTexture, new Color(255, 255, 255, (int)TransitionAlpha), 0, this.ScreenManager.LogoOrigin, 1.25f, SpriteEffects.None, 1f);
+      spritebatch.Draw(this.ScreenManager.botwarTexture, new Vector2(312, 65 * 3), null, new Color(255, 255, 255, (int)TransitionAlpha), 0, Vector2.Zero, 1.1f, SpriteEffects.None, 1f);
     }
 
     public void Dispose() {

@@ -1,7 +1,4 @@
 using System;
-using Discord.IO;
-using Discord.Net;
-using Discord.Input;
 using Discord.Tween;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;

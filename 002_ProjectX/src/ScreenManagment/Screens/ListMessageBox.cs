@@ -139,7 +139,7 @@ namespace ProjectX.ScreenManagment.Screens
             optionsPosition.Y += TS.Y;
             optionsPosition.X -= 35;
 
-            Color color = new Color(255, 255, 255, TransitionAlpha);
+            Color color = new Color(255, 255, 255, (int)TransitionAlpha);
 
 
 
@@ -154,8 +154,8 @@ namespace ProjectX.ScreenManagment.Screens
             // The grey outline is drawn first and the black box over it, leaving a 1-pixel border.
             Rectangle OutLine = new Rectangle(RecTop.X - 1, RecTop.Y-1, RecTop.Width+2, RecTop.Height+2);
       
-            ScreenManager.DrawRectangle(spritebatch, OutLine, new Color(80, 80, 80, TransitionAlpha));
-            ScreenManager.DrawRectangle(spritebatch, RecTop, new Color(0, 0, 0, TransitionAlpha));
+            ScreenManager.DrawRectangle(spritebatch, OutLine, new Color(80, 80, 80, (int)TransitionAlpha));
+            ScreenManager.DrawRectangle(spritebatch, RecTop, new Color(0, 0, 0, (int)TransitionAlpha));
 
             spritebatch.DrawString(ScreenManager.Font, Title, textPosition, color, 0, Vector2.Zero, messageScale, SpriteEffects.None, 1f);
 

@@ -133,7 +133,7 @@ namespace ProjectX.ScreenManagment.Screens
             // follows the call rate.
             if (hide && alpha > 0.0f)
             {
-                alpha = Tween.Cubic.EaseInOut(elapsedtime, 1, -1, 2);
+                alpha = Discord.Tween.Cubic.EaseInOut(elapsedtime, 1, -1, 2);
                 elapsedtime += 0.1f;
             }
             else if (hide && alpha <= 0.0f)
@@ -143,7 +143,7 @@ namespace ProjectX.ScreenManagment.Screens
             }
             else if (visible && alpha < 1.0f)
             {
-                alpha = Tween.Cubic.EaseInOut(elapsedtime, 0, 1, 2);
+                alpha = Discord.Tween.Cubic.EaseInOut(elapsedtime, 0, 1, 2);
                 elapsedtime += 0.1f;
             }
             #region Initialization

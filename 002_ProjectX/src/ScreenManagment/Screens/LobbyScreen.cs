@@ -11,9 +11,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Net;
 
-using ProjectX.Gameplay.GameModes;
-using ProjectX.Entity.Weapons;
-using ProjectX.Entity.Mesh;
 using ProjectX.ScreenManagment.Screens.MainMenu;
 using ProjectX.Gameplay.Soldier;
 

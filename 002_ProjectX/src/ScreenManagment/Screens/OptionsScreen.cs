@@ -426,7 +426,7 @@ namespace ProjectX.ScreenManagment.Screens
                 else
                 {
 
-                    Color coltitle = new Color(200, 200, 200, TransitionAlpha);
+                    Color coltitle = new Color(200, 200, 200, (int)TransitionAlpha);
                     GraphicUtil.DrawRectangle(spritebatch, new Rectangle(0, 160, 1280, 65), new Color(0f, 0f, 0f, factor * 0.3f));
                     GraphicUtil.RectangleDrawer.Draw(spritebatch, new Rectangle(0, 160, 1280, 65), new Color(0f, 0f, 0f, factor * 0.5f));
                     spritebatch.DrawString(this.ScreenManager.Font, "Options", new Vector2(350, 155), coltitle, 0, Vector2.Zero, 1.0f, SpriteEffects.None, 1.0f);

@@ -2,7 +2,7 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using GraphicUtil;
+using static ProjectX.GraphicUtil;
 using Microsoft.Xna.Framework.Audio;
 
 namespace ProjectX.ScreenManagment.Screens

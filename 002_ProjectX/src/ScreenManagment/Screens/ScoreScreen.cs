@@ -493,7 +493,7 @@ namespace ProjectX.ScreenManagment.Screens
 			Vector2 pos = new Vector2(screenWidth / 2 - 398, 150);
 			// The full list is drawn with Team.Null, which picks the neutral steel-blue row
 			// colour.
-			DrawBoard(sb, sortedPlayers, Team.Null, ref pos, matchOver);
+			DrawBoard(sb, sortedPlayers, Team.None, ref pos, matchOver);
 		}
 		/// <summary>
 		/// Draws player board

@@ -1,5 +1,4 @@
 using Microsoft.Xna.Framework;
-using ProjectX.GameStates;
 
 namespace ProjectX.Gameplay.Soldier.States
 {

@@ -1,6 +1,5 @@
 using Discord.SkeletalAnimation;
 using Microsoft.Xna.Framework;
-using ProjectX.GameStates;
 
 namespace ProjectX.Gameplay.Soldier.States
 {

@@ -1,9 +1,6 @@
 using Discord;
 using Discord.Particles;
-using Discord.Sprites;
-using ProjectX.GameStates;
 using Microsoft.Xna.Framework;
-using Discord.Collision;
 
 namespace ProjectX.Gameplay.Soldier.States
 {

@@ -1,8 +1,5 @@
 using Discord.SkeletalAnimation;
-using Discord.Sprites;
-using ProjectX.GameStates;
 using Microsoft.Xna.Framework;
-using Discord.Collision;
 
 namespace ProjectX.Gameplay.Soldier.States
 {

@@ -1,5 +1,4 @@
 using Discord.Collisions;
-using Discord.Physics;
 using Microsoft.Xna.Framework;
 
 namespace ProjectX.Gameplay.Soldier.States

@@ -1,11 +1,8 @@
 using System;
 using Discord;
-using Discord.Audio;
 using Discord.Collisions;
 using Discord.Particles;
-using Discord.Physics;
 using Discord.SkeletalAnimation;
-using Discord.Soldier.SoldierClasses;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using ProjectX.Audio;

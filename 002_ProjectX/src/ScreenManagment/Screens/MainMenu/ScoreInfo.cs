@@ -1,10 +1,6 @@
-using Bitkid.ContentManagement;
-using Bitkid.ContentManagement.UI;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using TakeArms.ContentManagement;
-using ProjectX.Net.HighScores;
 using Microsoft.Xna.Framework.Media;
 
 namespace ProjectX.ScreenManagment.Screens.MainMenu

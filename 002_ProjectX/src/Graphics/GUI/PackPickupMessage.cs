@@ -30,7 +30,7 @@ namespace ProjectX.Graphics.GUI
         public PackPickupMessage()
         {
             Message = new StringBuilder();
-            font = GlobalShare.SharedContent.Load<SpriteFont>("Fonts/menuFont1");
+            font = GlobalShare.SharedContent.Load<SpriteFont>("Fonts/MenuFont1");
 
             Loader.LoadTextureFromDecalPrefab(GlobalShare.SharedContent, "health", out srcHealth, out textureHealth);
             Loader.LoadTextureFromDecalPrefab(GlobalShare.SharedContent, "round", out srcRound, out textureRound);

@@ -75,6 +75,10 @@ namespace ProjectX
                 GlobalShare.UserFullscreen = false;
             }
 
+            // The shader values follow the loaded options the same way the Options screen sets them.
+            GlobalShare.ComputedBrightness = .2f * (GlobalShare.UserBrightness - 50) / 50.0f;
+            GlobalShare.ComputedContrast = 1f + .5f * (GlobalShare.UserContrast - 50) / 50.0f;
+
 
             Content.RootDirectory = "Content";
             GlobalShare.SharedContent = Content;

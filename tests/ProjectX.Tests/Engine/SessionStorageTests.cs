@@ -68,6 +68,7 @@ namespace ProjectX.Tests.Engine
         public void SaveDeviceWritesReadsAndTellsWhetherAFileExists()
         {
             string root = Directory.CreateTempSubdirectory().FullName;
+            string previous = Environment.GetEnvironmentVariable("PROJECTX_SAVE_DIR");
             Environment.SetEnvironmentVariable("PROJECTX_SAVE_DIR", root);
             try
             {
@@ -94,7 +95,7 @@ namespace ProjectX.Tests.Engine
             }
             finally
             {
-                Environment.SetEnvironmentVariable("PROJECTX_SAVE_DIR", null);
+                Environment.SetEnvironmentVariable("PROJECTX_SAVE_DIR", previous);
                 if (Directory.Exists(root))
                     Directory.Delete(root, true);
             }

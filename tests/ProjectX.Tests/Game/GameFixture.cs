@@ -114,6 +114,11 @@ namespace ProjectX.Tests.Game
                 Frames(20);
                 Press(Keys.Enter);
             }
+            for (int i = 0; i < 5 && Find<LobbyScreen>() != null; i++)
+            {
+                Press(Keys.Escape);
+                Frames(30);
+            }
             Until(() => Top is MainMenuScreen && Top.ScreenState == ScreenState.Active);
             return (MainMenuScreen)Top;
         }

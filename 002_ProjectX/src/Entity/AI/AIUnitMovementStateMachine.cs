@@ -464,8 +464,8 @@ namespace ProjectX.Entity.AI
             {
                 if (AiUnit.Path.Count == 0)
                 {
-                    // take cover if we saw the enemy, and found a cover
-                    if (cover.InCover())
+                    // take cover if we saw the enemy, and found a cover (InCover needs an edge)
+                    if (AiUnit.CurrentEdge != null && cover.InCover())
                     {
                         return AIState.InCover;
                     }

@@ -1,0 +1,87 @@
+using System.Linq;
+using System.Reflection;
+using Microsoft.Xna.Framework.Input;
+using ProjectX;
+using ProjectX.Gameplay;
+using ProjectX.ScreenManagment;
+using ProjectX.ScreenManagment.Screens;
+using Xunit;
+
+namespace ProjectX.Tests.Game
+{
+    [Collection("Game")]
+    public class MatchTests
+    {
+        readonly GameFixture g;
+
+        public MatchTests(GameFixture fixture)
+        {
+            g = fixture;
+        }
+
+        int LobbyOption(LobbyScreen lobby)
+        {
+            return (int)typeof(LobbyScreen).GetField("OptionsIndex", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(lobby);
+        }
+
+        /// <summary>
+        /// Main menu, Play, then in the lobby the arrow keys pick a setting and Enter steps it.
+        /// </summary>
+        void Set(LobbyScreen lobby, int option, System.Func<bool> done)
+        {
+            while (LobbyOption(lobby) != option)
+                g.Press(Keys.Down);
+            for (int i = 0; i < 8 && !done(); i++)
+                g.Press(Keys.Enter);
+            Assert.True(done());
+        }
+
+        World StartMatch(GameType type, string map)
+        {
+            g.ToMainMenu();
+            g.Choose(0);
+            g.Until(() => g.Top is LobbyScreen && g.Top.ScreenState == ScreenState.Active);
+            var lobby = (LobbyScreen)g.Top;
+            World world = GlobalShare.world;
+            Set(lobby, 0, () => world.GameType == type);
+            Set(lobby, 1, () => world.MapName == map);
+            g.Press(Keys.X);
+            g.Until(() => g.Find<GameplayScreen>() != null && world.Initialized, 1200);
+            for (int i = 0; i < 40 && !GlobalShare.LocalPlayer.Soldier.Active; i++)
+            {
+                g.Frames(20);
+                g.Press(Keys.Enter);
+            }
+            Assert.True(GlobalShare.LocalPlayer.Soldier.Active);
+            return world;
+        }
+
+        [Fact]
+        public void DeathmatchOnBridgePlaysWithBotsAndEndsOnTheScoreLimit()
+        {
+            World world = StartMatch(GameType.Deathmatch, "Bridge");
+            g.Frames(240);
+            Assert.NotEmpty(world.AImanager.AiUnits);
+            Assert.Contains(world.AImanager.AiUnits, bot => bot.Active);
+            PlayerStats before = PlayerStats.Load(false);
+            GlobalShare.LocalPlayer.Soldier.Score = world.WinningScore;
+            g.Until(() => world.GameWon);
+            g.Until(() => g.Top is LobbyScreen && g.Top.ScreenState == ScreenState.Active, 1800);
+            PlayerStats after = PlayerStats.Load(false);
+            Assert.Equal(before.MatchesWon + 1, after.MatchesWon);
+            Assert.True(after.XP > before.XP);
+        }
+
+        [Fact]
+        public void TeamDeathmatchOnComplexEndsOnTheTimeLimit()
+        {
+            World world = StartMatch(GameType.TeamDeathmatch, "Complex");
+            g.Frames(120);
+            RulesEngine.RedScore = 1;
+            RulesEngine.GreenScore = 0;
+            world.TotalElapsedTime = world.MaxTime + 1;
+            g.Until(() => world.GameWon);
+            g.Until(() => g.Top is LobbyScreen && g.Top.ScreenState == ScreenState.Active, 1800);
+        }
+    }
+}

@@ -286,7 +286,7 @@ namespace ProjectX
 		{
 			Vector2 offset = new Vector2(0, -60);
 			
-			if(State == FlagState.MovingToBase || State == FlagState.Dropped)
+			if(State == FlagState.MovingToBase || State == FlagState.Flying || State == FlagState.Dropped)
 			{
 				sb.Draw(texturePole, Position, null, Color.White, 0, 
 				        new Vector2(texturePole.Width/2, texturePole.Height/2), 1, SpriteEffects.None, 1);
@@ -335,7 +335,7 @@ namespace ProjectX
 		{
 			// Runs on the host only. It returns after the first event so one frame sends at most
 			// one packet.
-			if(State == FlagState.MovingToBase || State == FlagState.Dropped)
+			if(State == FlagState.MovingToBase || State == FlagState.Flying || State == FlagState.Dropped)
 			{
 				LinkedListNode<ContactEdge> node = Body.GetContactList().First;
 				while(node != null)

@@ -3,6 +3,7 @@ using System.Reflection;
 using Microsoft.Xna.Framework.Input;
 using ProjectX;
 using ProjectX.Gameplay;
+using ProjectX.Gameplay.Soldier;
 using ProjectX.ScreenManagment;
 using ProjectX.ScreenManagment.Screens;
 using Xunit;
@@ -82,6 +83,22 @@ namespace ProjectX.Tests.Game
             world.TotalElapsedTime = world.MaxTime + 1;
             g.Until(() => world.GameWon);
             g.Until(() => g.Top is LobbyScreen && g.Top.ScreenState == ScreenState.Active, 1800);
+        }
+
+        [Fact]
+        public void CaptureTheFlagOnTrainyardStealAndCaptureScoresForTheTeam()
+        {
+            World world = StartMatch(GameType.CaptureTheFlag, "Trainyard");
+            Soldier me = GlobalShare.LocalPlayer.Soldier;
+            bool red = GlobalShare.LocalPlayer.Team == Team.Red;
+            Flag enemyFlag = red ? world.FlagGreen : world.FlagRed;
+            FlagBase home = red ? world.FlagBaseRed : world.FlagBaseBlue;
+            int score = RulesEngine.GetScore(GlobalShare.LocalPlayer.Team);
+
+            g.Until(() => { me.Position = enemyFlag.Position; return enemyFlag.Carrier == me; }, 300);
+            Assert.Equal(FlagState.EnRoute, enemyFlag.State);
+            g.Until(() => { me.Position = home.Position - new Microsoft.Xna.Framework.Vector2(0, 80); return RulesEngine.GetScore(GlobalShare.LocalPlayer.Team) == score + 1; }, 300);
+            g.Until(() => enemyFlag.State == FlagState.Flying, 300);
         }
     }
 }

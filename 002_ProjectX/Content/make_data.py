@@ -139,7 +139,7 @@ def make_map(name, width, floor, platform_y, materials, background_y):
 
 make_map("Bridge", 3000, 1000, 780, ["Concrete", "Dirt", "Metal"], 300)
 make_map("Trainyard", 3400, 1100, 880, ["Metal", "Concrete", "Dirt"], 400)
-make_map("Complex", 2800, 900, 680, ["Wood", "Concrete", "Metal"], 200)
+make_map("Complex", 2800, 900, 680, ["Concrete", "Metal", "Dirt"], 200)
 
 # ---------------------------------------------------------------- skeletons
 BONE = ('<bone id="%d" pos="%s,%s" rotOffset="0" rot="0" rec="%d,%d,%d,%d" Origin="%s,%s" SegmentLength="0" '

@@ -107,8 +107,23 @@ namespace ProjectX.Tests.Game
             Press(Keys.Enter);
         }
 
+        /// <summary>
+        /// Esc opens the pause menu; Quit Match asks first, and yes leaves the match.
+        /// </summary>
+        public void QuitMatch()
+        {
+            Press(Keys.Escape);
+            Until(() => Top is GameMenuScreen && Top.ScreenState == ScreenState.Active);
+            Choose(2);
+            Until(() => Top is MessageBoxScreen && Top.ScreenState == ScreenState.Active);
+            Press(Keys.Enter);
+            Until(() => Find<GameplayScreen>() == null, 900);
+        }
+
         public MainMenuScreen ToMainMenu()
         {
+            if (Find<GameplayScreen>() != null)
+                QuitMatch();
             if (Top is ChooseIndexScreen)
             {
                 Frames(20);

@@ -99,6 +99,20 @@ namespace ProjectX.Tests.Game
             Assert.Equal(FlagState.EnRoute, enemyFlag.State);
             g.Until(() => { me.Position = home.Position - new Microsoft.Xna.Framework.Vector2(0, 80); return RulesEngine.GetScore(GlobalShare.LocalPlayer.Team) == score + 1; }, 300);
             g.Until(() => enemyFlag.State == FlagState.Flying, 300);
+
+            g.Hold(Keys.Tab, 5);
+            Assert.True(world.ScoreScreen.Visible);
+            g.Frames(2);
+            Assert.False(world.ScoreScreen.Visible);
+            g.Hold(Keys.P, 5);
+            Assert.True(world.PlayerStatPanel.Visible);
+            g.Frames(2);
+            g.Press(Keys.Escape);
+            g.Until(() => g.Top is GameMenuScreen && g.Top.ScreenState == ScreenState.Active);
+            g.Choose(0);
+            g.Until(() => g.Top is GameplayScreen);
+            g.QuitMatch();
+            g.Until(() => g.Find<LobbyScreen>() != null || g.Find<MainMenuScreen>() != null, 900);
         }
     }
 }

@@ -80,5 +80,25 @@ namespace ProjectX.Tests.Game
             Assert.Equal(3456u, loaded.XP);
             Assert.Equal(789ul, loaded.TimeGrunt);
         }
+
+        [Fact]
+        public void RemovingTheSaveDeviceOpensItsPopupAndEscapeClosesIt()
+        {
+            g.ToMainMenu();
+            Directory.Delete(g.SaveDir, true);
+            try
+            {
+                g.Until(() => g.Top is SaveDeviceRemovedScreen);
+                Assert.True(GlobalShare.StorageDeviceRemoved);
+                g.Frames(30);
+                g.Press(Keys.Escape);
+                g.Until(() => g.Find<SaveDeviceRemovedScreen>() == null);
+            }
+            finally
+            {
+                Directory.CreateDirectory(g.SaveDir);
+                GlobalShare.StorageDeviceRemoved = false;
+            }
+        }
     }
 }

@@ -114,5 +114,22 @@ namespace ProjectX.Tests.Game
             g.QuitMatch();
             g.Until(() => g.Find<LobbyScreen>() != null || g.Find<MainMenuScreen>() != null, 900);
         }
+
+        [Fact]
+        public void AKilledBotCountsForItsKillerAndRespawns()
+        {
+            World world = StartMatch(GameType.Deathmatch, "Complex");
+            Soldier me = GlobalShare.LocalPlayer.Soldier;
+            g.Until(() => world.AImanager.AiUnits.Any(b => b.Active && b.Life > 0), 600);
+            var bot = world.AImanager.AiUnits.First(b => b.Active && b.Life > 0);
+            int score = me.Score;
+            uint kills = GlobalShare.LocalPlayer.MatchStats.Kills;
+            typeof(Soldier).GetMethod("Damage", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(bot, new object[] { me, DamageType.Bullet, 200f });
+            g.Until(() => me.Score == score + 1, 120);
+            Assert.Equal(kills + 1, GlobalShare.LocalPlayer.MatchStats.Kills);
+            g.Until(() => bot.Active && bot.Life > 0, 900);
+            g.QuitMatch();
+        }
     }
 }

@@ -131,5 +131,28 @@ namespace ProjectX.Tests.Game
             g.Until(() => bot.Active && bot.Life > 0, 900);
             g.QuitMatch();
         }
+
+        [Fact]
+        public void TheSoldierWalksJumpsSwitchesWeaponsAndReloadsFromTheKeyboard()
+        {
+            StartMatch(GameType.Deathmatch, "Bridge");
+            Soldier me = GlobalShare.LocalPlayer.Soldier;
+            g.Until(() => me.IsOnGround, 300);
+            float x = me.Position.X;
+            g.Hold(Keys.D, 40);
+            Assert.True(me.Position.X > x + 20);
+            g.Frames(20);
+            g.Hold(Keys.Space, 6);
+            g.Until(() => !me.IsOnGround, 30);
+            g.Until(() => me.IsOnGround, 300);
+            var first = me.WeaponManager.SelectedWeapon;
+            g.Press(Keys.Q);
+            g.Until(() => me.WeaponManager.SelectedWeapon != first, 300);
+            g.Until(() => me.WeaponManager.SelectedWeapon.State == ProjectX.Weapons.WeaponState.Ready, 300);
+            me.WeaponManager.SelectedWeapon.Ammo = 1;
+            g.Hold(Keys.R, 3);
+            g.Until(() => me.WeaponManager.SelectedWeapon.State == ProjectX.Weapons.WeaponState.Reloading, 30);
+            g.QuitMatch();
+        }
     }
 }

@@ -34,37 +34,35 @@ public abstract class TinyAlert
 }
 
 /// <summary>
-/// "Name took the flag", and the like, tinted by the player's team.
+/// A plain message at the top of the corner list, white unless a subclass tints it.
 /// </summary>
-public class FlagAlert : TinyAlert
+public class GenericAlert : TinyAlert
 {
-    public enum FlagMessage
-    {
-        PickedUp,
-        Returned,
-        Dropped,
-        Captured,
-    }
-
-    static readonly string[] Texts = { " took the flag.", " returned the flag.", " dropped the flag.", " captured the flag!" };
-    private readonly StringBuilder DrawMessage = new StringBuilder();
+    protected readonly StringBuilder DrawMessage = new StringBuilder();
+    protected Color TextColor = Color.White;
     private readonly SpriteFont font;
-    private Color color;
 
-    public FlagAlert()
+    public GenericAlert()
     {
         font = GlobalShare.SharedContent.Load<SpriteFont>("Fonts/bank27");
         font.Spacing = -10;
     }
 
-    public void Init(FlagMessage message, PlayerData player, float startY)
+    public void Init(string message)
+    {
+        DrawMessage.Clear();
+        DrawMessage.Append(message);
+        TextColor = Color.White;
+        Show(35f);
+    }
+
+    /// <summary>
+    /// Starts the alert at a row with the message already written.
+    /// </summary>
+    protected void Show(float startY)
     {
         Exiting = false;
         DoubleLine = false;
-        DrawMessage.Clear();
-        DrawMessage.Append(player.GamerTag);
-        DrawMessage.Append(Texts[(int)message]);
-        color = player.Team == Team.Red ? ColorScheme.RedTeamColor : ColorScheme.GreenTeamColor;
         CurrentY = startY;
         TargetY = CurrentY;
         DisplayTime = MaxDisplayTime;
@@ -76,41 +74,31 @@ public class FlagAlert : TinyAlert
     {
         if (DisplayTime > MaxDisplayTime - 0.3f) return;
         var msgPosition = new Vector2(1220 - TotalMessageLength - GlobalShare.UserOverscanX, CurrentY + GlobalShare.UserOverscanY + 15);
-        sb.DrawString(font, DrawMessage, msgPosition, color * AlphaBlendOut, 0f, Vector2.Zero, Scale, SpriteEffects.None, 1);
+        sb.DrawString(font, DrawMessage, msgPosition, TextColor * AlphaBlendOut, 0f, Vector2.Zero, Scale, SpriteEffects.None, 1);
     }
 }
 
 /// <summary>
-/// A plain white message at the top of the corner list.
+/// "Name took the flag", and the like, tinted by the player's team.
 /// </summary>
-public class GenericAlert : TinyAlert
+public class FlagAlert : GenericAlert
 {
-    private readonly StringBuilder DrawMessage = new StringBuilder();
-    private readonly SpriteFont font;
-
-    public GenericAlert()
+    public enum FlagMessage
     {
-        font = GlobalShare.SharedContent.Load<SpriteFont>("Fonts/bank27");
-        font.Spacing = -10;
+        PickedUp,
+        Returned,
+        Dropped,
+        Captured,
     }
 
-    public void Init(string message)
+    static readonly string[] Texts = { " took the flag.", " returned the flag.", " dropped the flag.", " captured the flag!" };
+
+    public void Init(FlagMessage message, PlayerData player, float startY)
     {
-        Exiting = false;
-        DoubleLine = false;
         DrawMessage.Clear();
-        DrawMessage.Append(message);
-        CurrentY = 35f;
-        TargetY = CurrentY;
-        DisplayTime = MaxDisplayTime;
-        AlphaBlendOut = 0;
-        TotalMessageLength = font.MeasureString(DrawMessage).X * Scale;
-    }
-
-    public override void Draw(SpriteBatch sb)
-    {
-        if (DisplayTime > MaxDisplayTime - 0.3f) return;
-        var msgPosition = new Vector2(1220 - TotalMessageLength - GlobalShare.UserOverscanX, CurrentY + GlobalShare.UserOverscanY + 15);
-        sb.DrawString(font, DrawMessage, msgPosition, Color.White * AlphaBlendOut, 0f, Vector2.Zero, Scale, SpriteEffects.None, 1);
+        DrawMessage.Append(player.GamerTag);
+        DrawMessage.Append(Texts[(int)message]);
+        TextColor = player.Team == Team.Red ? ColorScheme.RedTeamColor : ColorScheme.GreenTeamColor;
+        Show(startY);
     }
 }

@@ -87,11 +87,12 @@ namespace ProjectX.Tests.Game
             }
         }
 
-        public void Hold(Keys key, int frames)
+        public void Hold(int frames, params Keys[] keys)
         {
-            _keys.Add(key);
+            _keys.AddRange(keys);
             Frames(frames);
-            _keys.Remove(key);
+            foreach (Keys key in keys)
+                _keys.Remove(key);
         }
 
         /// <summary>

@@ -100,11 +100,11 @@ namespace ProjectX.Tests.Game
             g.Until(() => { me.Position = home.Position - new Microsoft.Xna.Framework.Vector2(0, 80); return RulesEngine.GetScore(GlobalShare.LocalPlayer.Team) == score + 1; }, 300);
             g.Until(() => enemyFlag.State == FlagState.Flying, 300);
 
-            g.Hold(Keys.Tab, 5);
+            g.Hold(5, Keys.Tab);
             Assert.True(world.ScoreScreen.Visible);
             g.Frames(2);
             Assert.False(world.ScoreScreen.Visible);
-            g.Hold(Keys.P, 5);
+            g.Hold(5, Keys.P);
             Assert.True(world.PlayerStatPanel.Visible);
             g.Frames(2);
             g.Press(Keys.Escape);
@@ -139,10 +139,10 @@ namespace ProjectX.Tests.Game
             Soldier me = GlobalShare.LocalPlayer.Soldier;
             g.Until(() => me.IsOnGround, 300);
             float x = me.Position.X;
-            g.Hold(Keys.D, 40);
+            g.Hold(40, Keys.D);
             Assert.True(me.Position.X > x + 20);
             g.Frames(20);
-            g.Hold(Keys.Space, 6);
+            g.Hold(6, Keys.Space);
             g.Until(() => !me.IsOnGround, 30);
             g.Until(() => me.IsOnGround, 300);
             var first = me.WeaponManager.SelectedWeapon;
@@ -150,8 +150,35 @@ namespace ProjectX.Tests.Game
             g.Until(() => me.WeaponManager.SelectedWeapon != first, 300);
             g.Until(() => me.WeaponManager.SelectedWeapon.State == ProjectX.Weapons.WeaponState.Ready, 300);
             me.WeaponManager.SelectedWeapon.Ammo = 1;
-            g.Hold(Keys.R, 3);
+            g.Hold(3, Keys.R);
             g.Until(() => me.WeaponManager.SelectedWeapon.State == ProjectX.Weapons.WeaponState.Reloading, 30);
+            g.QuitMatch();
+        }
+
+        [Fact]
+        public void TheSoldierClimbsTheLadderDropsThroughThePlatformAndTakesFallDamage()
+        {
+            StartMatch(GameType.Deathmatch, "Bridge");
+            Soldier me = GlobalShare.LocalPlayer.Soldier;
+            me.Position = new Microsoft.Xna.Framework.Vector2(1400, 780 - Soldier.HalfHeight - 100);
+            g.Until(() => me.IsOnGround && me.StandingBody != null && me.StandingBody.OneWay, 120);
+            g.Hold(10, Keys.S);
+            g.Hold(4, Keys.S, Keys.Space);
+            g.Until(() => me.Position.Y > 800, 120);
+            g.Until(() => me.IsOnGround, 300);
+
+            int life = me.Life;
+            me.Position = new Microsoft.Xna.Framework.Vector2(2200, 100);
+            g.Until(() => !me.IsOnGround, 30);
+            g.Until(() => me.IsOnGround, 300);
+            Assert.True(me.Life < life);
+            var at = new Microsoft.Xna.Framework.Vector2(1238, 1000 - Soldier.HalfHeight);
+            me.Position = at;
+            g.Until(() => me.IsOnGround, 120);
+            g.Hold(60, Keys.A, Keys.W);
+            Assert.Equal(Soldier_State.Climbing, me.StateMachine.CurrentState.State);
+            Assert.True(me.Position.Y < at.Y - 30);
+
             g.QuitMatch();
         }
     }

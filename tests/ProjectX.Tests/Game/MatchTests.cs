@@ -116,7 +116,7 @@ namespace ProjectX.Tests.Game
         }
 
         [Fact]
-        public void AKilledBotCountsForItsKillerAndRespawns()
+        public void AKilledBotCountsForItsKillerDropsAPackAndRespawns()
         {
             World world = StartMatch(GameType.Deathmatch, "Complex");
             Soldier me = GlobalShare.LocalPlayer.Soldier;
@@ -124,10 +124,19 @@ namespace ProjectX.Tests.Game
             var bot = world.AImanager.AiUnits.First(b => b.Active && b.Life > 0);
             int score = me.Score;
             uint kills = GlobalShare.LocalPlayer.MatchStats.Kills;
+            uint packs = GlobalShare.LocalPlayer.MatchStats.PacksCollected;
+            me.Life = 50;
             typeof(Soldier).GetMethod("Damage", BindingFlags.NonPublic | BindingFlags.Instance)
                 .Invoke(bot, new object[] { me, DamageType.Bullet, 200f });
             g.Until(() => me.Score == score + 1, 120);
             Assert.Equal(kills + 1, GlobalShare.LocalPlayer.MatchStats.Kills);
+            Assert.True(bot.Pack.Enabled);
+            g.Until(() =>
+            {
+                me.Position = bot.Pack.Position;
+                return GlobalShare.LocalPlayer.MatchStats.PacksCollected == packs + 1;
+            }, 300);
+            Assert.Equal(75, me.Life);
             g.Until(() => bot.Active && bot.Life > 0, 900);
             g.QuitMatch();
         }

@@ -61,9 +61,10 @@ namespace ProjectX.Tests.Game
         public void DeathmatchOnBridgePlaysWithBotsAndEndsOnTheScoreLimit()
         {
             World world = StartMatch(GameType.Deathmatch, "Bridge");
-            g.Frames(240);
-            Assert.NotEmpty(world.AImanager.AiUnits);
-            Assert.Contains(world.AImanager.AiUnits, bot => bot.Active);
+            g.Until(() => world.AImanager.AiUnits.Any(bot => bot.Active && bot.Current != null), 600);
+            var firstNodes = world.AImanager.AiUnits.ToDictionary(bot => bot, bot => bot.Current);
+            // The bots walk the waypoint graph: one of them reaches another waypoint.
+            g.Until(() => world.AImanager.AiUnits.Any(bot => bot.Active && bot.Current != null && bot.Current != firstNodes[bot]), 1200);
             PlayerStats before = PlayerStats.Load(false);
             GlobalShare.LocalPlayer.Soldier.Score = world.WinningScore;
             g.Until(() => world.GameWon);

@@ -75,10 +75,20 @@ namespace ProjectX.Tests.Game
         }
 
         [Fact]
-        public void TeamDeathmatchOnComplexEndsOnTheTimeLimit()
+        public void TeamDeathmatchOnComplexShowsScoresStatsAndPauseAndEndsOnTheTimeLimit()
         {
             World world = StartMatch(GameType.TeamDeathmatch, "Complex");
-            g.Frames(120);
+            g.Hold(5, Keys.Tab);
+            Assert.True(world.ScoreScreen.Visible);
+            g.Frames(2);
+            Assert.False(world.ScoreScreen.Visible);
+            g.Hold(5, Keys.P);
+            Assert.True(world.PlayerStatPanel.Visible);
+            g.Frames(2);
+            g.Press(Keys.Escape);
+            g.Until(() => g.Top is GameMenuScreen && g.Top.ScreenState == ScreenState.Active);
+            g.Choose(0);
+            g.Until(() => g.Top is GameplayScreen);
             RulesEngine.RedScore = 1;
             RulesEngine.GreenScore = 0;
             world.TotalElapsedTime = world.MaxTime + 1;
@@ -87,7 +97,7 @@ namespace ProjectX.Tests.Game
         }
 
         [Fact]
-        public void CaptureTheFlagOnTrainyardStealAndCaptureScoresForTheTeam()
+        public void CaptureTheFlagOnTrainyardCapturesGoesToSuddenDeathOnATieAndEndsOnTheScoreLimit()
         {
             World world = StartMatch(GameType.CaptureTheFlag, "Trainyard");
             Soldier me = GlobalShare.LocalPlayer.Soldier;
@@ -101,19 +111,14 @@ namespace ProjectX.Tests.Game
             g.Until(() => { me.Position = home.Position - new Microsoft.Xna.Framework.Vector2(0, 80); return RulesEngine.GetScore(GlobalShare.LocalPlayer.Team) == score + 1; }, 300);
             g.Until(() => enemyFlag.State == FlagState.Flying, 300);
 
-            g.Hold(5, Keys.Tab);
-            Assert.True(world.ScoreScreen.Visible);
-            g.Frames(2);
-            Assert.False(world.ScoreScreen.Visible);
-            g.Hold(5, Keys.P);
-            Assert.True(world.PlayerStatPanel.Visible);
-            g.Frames(2);
-            g.Press(Keys.Escape);
-            g.Until(() => g.Top is GameMenuScreen && g.Top.ScreenState == ScreenState.Active);
-            g.Choose(0);
-            g.Until(() => g.Top is GameplayScreen);
-            g.QuitMatch();
-            g.Until(() => g.Find<LobbyScreen>() != null || g.Find<MainMenuScreen>() != null, 900);
+            // A tie when time runs out is sudden death; the score limit then ends the match.
+            RulesEngine.RedScore = RulesEngine.GreenScore = 1;
+            world.TotalElapsedTime = world.MaxTime + 1;
+            g.Until(() => world.SuddenDeath, 60);
+            Assert.False(world.GameWon);
+            RulesEngine.RedScore = world.WinningScore;
+            g.Until(() => world.GameWon, 60);
+            g.Until(() => g.Top is LobbyScreen && g.Top.ScreenState == ScreenState.Active, 1800);
         }
 
         [Fact]

@@ -148,7 +148,7 @@ namespace ProjectX.Tests.Game
         }
 
         [Fact]
-        public void TheSoldierWalksJumpsSwitchesWeaponsAndReloadsFromTheKeyboard()
+        public void TheSoldierWalksJumpsSwitchesWeaponsReloadsAndThrowsAGrenadeFromTheKeyboard()
         {
             StartMatch(GameType.Deathmatch, "Bridge");
             Soldier me = GlobalShare.LocalPlayer.Soldier;
@@ -167,6 +167,10 @@ namespace ProjectX.Tests.Game
             me.WeaponManager.SelectedWeapon.Ammo = 1;
             g.Hold(3, Keys.R);
             g.Until(() => me.WeaponManager.SelectedWeapon.State == ProjectX.Weapons.WeaponState.Reloading, 30);
+            g.Until(() => me.WeaponManager.SelectedWeapon.State == ProjectX.Weapons.WeaponState.Ready, 600);
+            int grenades = me.WeaponManager.Grenades;
+            g.Hold(20, Keys.G);
+            g.Until(() => me.WeaponManager.Grenades == grenades - 1, 300);
             g.QuitMatch();
         }
 

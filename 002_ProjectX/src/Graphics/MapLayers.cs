@@ -115,6 +115,7 @@ namespace ProjectX.Graphics
         readonly int _framesPerRow;
         readonly float _frameTime;
         float _elapsed;
+        int _frame;
 
         public AnimatedQuad(Texture2D texture, Vector2 centre, Vector2 size, Rectangle firstFrame, int totalFrames,
             int framesPerRow, int framesPerSecond)
@@ -129,17 +130,15 @@ namespace ProjectX.Graphics
             AnimationVertices = TexturedMesh.Quad(centre, size, firstFrame, texture);
         }
 
-        public int Frame { get; private set; }
-
         public void UpdateAnimation(float elapsed)
         {
             _elapsed += elapsed;
             if (_elapsed < _frameTime)
                 return;
             _elapsed -= _frameTime;
-            Frame = (Frame + 1) % _totalFrames;
-            var source = new Rectangle(_firstFrame.X + Frame % _framesPerRow * _firstFrame.Width,
-                _firstFrame.Y + Frame / _framesPerRow * _firstFrame.Height, _firstFrame.Width, _firstFrame.Height);
+            _frame = (_frame + 1) % _totalFrames;
+            var source = new Rectangle(_firstFrame.X + _frame % _framesPerRow * _firstFrame.Width,
+                _firstFrame.Y + _frame / _framesPerRow * _firstFrame.Height, _firstFrame.Width, _firstFrame.Height);
             AnimationVertices = TexturedMesh.Quad(_centre, _size, source, Texture);
         }
     }

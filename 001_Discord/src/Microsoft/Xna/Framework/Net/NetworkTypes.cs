@@ -226,11 +226,6 @@ namespace Microsoft.Xna.Framework.Net
         {
         }
 
-        public int Length
-        {
-            get { return (int)BaseStream.Length; }
-        }
-
         internal byte[] TakePacket()
         {
             Flush();

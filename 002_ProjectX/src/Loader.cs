@@ -161,6 +161,18 @@ namespace ProjectX
         }
 
         /// <summary>
+        /// A static body placed at the centre of its world-space vertices, which its polygon holds
+        /// relative to that centre, as the game reads a body's position.
+        /// </summary>
+        static Body StaticBody(List<Vector2> verts, CollisionCatagory type, Material material)
+        {
+            Vector2 centre = verts.Aggregate(Vector2.Zero, (sum, v) => sum + v) / verts.Count;
+            var body = new Body { IsStatic = true, Material = material, Position = centre };
+            body.SetPolygon(verts.Select(v => v - centre).ToList()).Type = type;
+            return body;
+        }
+
+        /// <summary>
         /// Builds the map's static bodies, and fills the terrain layers with the textured ones.
         /// </summary>
         public static List<Body> LoadCollisions(string map, List<TerrainLayer> fg, List<TerrainLayer> mid, List<TerrainLayer> bg)
@@ -171,12 +183,9 @@ namespace ProjectX
                 List<Vector2> verts = Vertices(e);
                 if (e.HasAttribute("type"))
                 {
-                    var body = new Body { IsStatic = true };
-                    Polygon polygon = body.SetPolygon(verts);
-                    polygon.Type = Parse(e.GetAttribute("type"), CollisionCatagory.None);
-                    body.Material = Parse(e.GetAttribute("material"), Material.Concrete);
+                    Body body = StaticBody(verts, Parse(e.GetAttribute("type"), CollisionCatagory.None),
+                        Parse(e.GetAttribute("material"), Material.Concrete));
                     body.OneWay = B(e, "oneway");
-                    body.SyncPolygons();
                     bodies.Add(body);
                 }
                 if (e.HasAttribute("texture"))
@@ -223,11 +232,7 @@ namespace ProjectX
                             TexturedMesh.Quad(centre, size, prefab.SrcRect, texture)));
 
                     if (prefab.CollisionVerts.Count > 2)
-                    {
-                        var body = new Body { IsStatic = true, Material = prefab.Material };
-                        body.SetPolygon(prefab.CollisionVerts.Select(v => v * scale + centre).ToList()).Type = prefab.CollisionType;
-                        body.SyncPolygons();
-                    }
+                        StaticBody(prefab.CollisionVerts.Select(v => v * scale + centre).ToList(), prefab.CollisionType, prefab.Material);
                 }
             }
 

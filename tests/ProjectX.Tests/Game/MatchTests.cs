@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Reflection;
+using Discord.Collisions;
 using Microsoft.Xna.Framework.Input;
 using ProjectX;
 using ProjectX.Gameplay;
@@ -171,6 +172,27 @@ namespace ProjectX.Tests.Game
             int grenades = me.WeaponManager.Grenades;
             g.Hold(20, Keys.G);
             g.Until(() => me.WeaponManager.Grenades == grenades - 1, 300);
+            g.QuitMatch();
+        }
+
+        [Fact]
+        public void ASoldierWalkingRightPastTheLadderFootIsNotPushedBack()
+        {
+            StartMatch(GameType.Deathmatch, "Bridge");
+            Soldier me = GlobalShare.LocalPlayer.Soldier;
+            Polygon ladder = GlobalShare.CollisionEngine.LevelBodies.SelectMany(b => b.Polygons)
+                .Where(p => p.Type == CollisionCatagory.Ladder).OrderBy(p => p.Aabb.UpperBound.Y).Last();
+            float foot = ladder.Aabb.UpperBound.Y - Soldier.HalfHeight;
+            me.Position = new Microsoft.Xna.Framework.Vector2(ladder.Aabb.LowerBound.X - 60, foot);
+            g.Frames(60);
+            // The mouse is read against the screen's centre: a move to the right aims right.
+            Mouse.SetPosition(1200, 360);
+            g.Frames(2);
+            Assert.Equal(Facing.Right, me.FacingDirection);
+            // Overlapping the ladder's foot, left of its middle, as when the soldier steps off it.
+            me.Position = new Microsoft.Xna.Framework.Vector2((ladder.Aabb.LowerBound.X + ladder.Aabb.UpperBound.X) / 2 - 10, foot);
+            g.Hold(30, Keys.D);
+            Assert.True(me.Position.X > ladder.Aabb.UpperBound.X, "held at x=" + me.Position.X);
             g.QuitMatch();
         }
 

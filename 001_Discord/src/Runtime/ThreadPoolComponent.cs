@@ -35,8 +35,9 @@ namespace Discord.Runtime
 
     /// <summary>
     /// Runs work on a pool thread, one task at a time: a task added while the previous one is
-    /// still running is skipped, so a task queued every frame never builds a backlog. Completions
-    /// are delivered on the main thread, in Update or DeliverComplete.
+    /// still running is skipped, so a task queued every frame never builds a backlog. Each frame's
+    /// Update waits for the running task before anything else of that frame touches what it works
+    /// on; completions are delivered on the main thread, in Update or DeliverComplete.
     /// </summary>
     public class ThreadPoolComponent : GameComponent
     {
@@ -83,7 +84,7 @@ namespace Discord.Runtime
 
         public override void Update(GameTime gameTime)
         {
-            Deliver();
+            DeliverComplete();
         }
 
         /// <summary>

@@ -10,6 +10,16 @@ namespace ProjectX.Tests.Engine
     public class CoreTests
     {
         [Fact]
+        public void APoolTaskStillRunningIsWaitedForByTheNextFramesUpdate()
+        {
+            var pool = new Discord.Runtime.ThreadPoolComponent(null);
+            bool done = false;
+            pool.AddTask(() => { System.Threading.Thread.Sleep(200); done = true; }, null, null);
+            pool.Update(new GameTime());
+            Assert.True(done);
+        }
+
+        [Fact]
         public void BitfieldReadsBackLastInFirstOut()
         {
             // As the soldier input packs its stick: X then Y, read back Y first.

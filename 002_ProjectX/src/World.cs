@@ -799,7 +799,7 @@ namespace ProjectX
                     if (MaxTime - TotalElapsedTime < 60f)
                     {
                         oneMinWarning = true;
-                        PacketWriter.Write((byte)PacketTypes.SuddenDeath);
+                        PacketWriter.Write((byte)PacketTypes.WorldTime);
                         HalfSingle time = new HalfSingle(TotalElapsedTime);
                         PacketWriter.Write((ushort)time.PackedValue);
                         NetworkSession.LocalGamers[0].SendData(PacketWriter, SendDataOptions.ReliableInOrder);

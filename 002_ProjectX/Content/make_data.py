@@ -74,72 +74,96 @@ def body(verts, type_=None, material=None, oneway=False, texture=None, layer="mi
     return "  <body%s>\n%s  </body>\n" % (attrs, "".join('    <v x="%d" y="%d"/>\n' % v for v in verts))
 
 
-def make_map(name, width, floor, platform_y, materials, background_y):
+HILL, HILL_BASE, HILL_TOP = 230, 600, 60  # the middle hill: height, half-widths at the floor and on top
+DOOR = 560  # the wall hanging over each base's doorway stands this far from its side
+
+
+def make_map(name, width, floor, materials, background_y):
+    """A floor between two walls. A hill in the middle, with a glass block on its peak, hides each
+    half from the other, and a wall hangs over each base's doorway. Inside each base a ladder
+    leads to a one-way platform over the flag, with a nook behind it, and a crate stands on the
+    floor in front of each doorway. Every edge across a crate, the glass or a ladder's foot is a
+    jump edge, and no waypoint lies inside a body."""
+    mid = width // 2
+    top = floor - HILL
+
+    def ground(x):  # the surface a soldier stands on at x
+        d = abs(x - mid)
+        return top if d <= HILL_TOP else floor if d >= HILL_BASE else top + HILL * (d - HILL_TOP) / (HILL_BASE - HILL_TOP)
+
+    def mirror(x):
+        return width - x
+
+    crates = (mid - HILL_BASE - 150, mid + HILL_BASE + 150)
+    plat = floor - 230
     parts = ['<map name="%s">\n' % name, '  <bounds x="0" y="0" width="%d" height="%d"/>\n' % (width, floor + 400)]
     third = width // 3
     for i, material in enumerate(materials):
         parts.append(body(box(i * third, floor, (i + 1) * third, floor + 200), GROUND, material,
                           texture="Textures/Terrain/%s" % material.lower()))
-    parts.append(body(box(0, floor - 600, 60, floor), "Wall", "Concrete", texture="Textures/Terrain/concrete"))
-    parts.append(body(box(width - 60, floor - 600, width, floor), "Wall", "Concrete", texture="Textures/Terrain/concrete"))
-    mid = width // 2
-    parts.append(body(box(mid - 300, platform_y, mid + 300, platform_y + 16), PLATFORM, "Wood", oneway=True,
-                      texture="Textures/Terrain/wood"))
-    parts.append(body(box(mid - 320, platform_y, mid - 280, floor), "Ladder", "Metal", texture="Textures/Terrain/ladder", layer="bg"))
-    parts.append(body(box(mid + 380, floor - 80, mid + 420, floor), "Ground, Terrain, Cat12", "Glass",
-                      texture="Textures/Terrain/glass"))
+    for x0, x1 in ((0, 60), (width - 60, width)):
+        parts.append(body(box(x0, floor - 600, x1, floor), "Wall", "Concrete", texture="Textures/Terrain/concrete"))
+    for x0, x1 in ((DOOR, DOOR + 40), (mirror(DOOR + 40), mirror(DOOR))):
+        parts.append(body(box(x0, floor - 600, x1, floor - 160), "Wall", "Concrete", texture="Textures/Terrain/concrete"))
+    parts.append(body([(mid - HILL_TOP, top), (mid + HILL_TOP, top), (mid + HILL_BASE, floor), (mid - HILL_BASE, floor)],
+                      GROUND, materials[1], texture="Textures/Terrain/%s" % materials[1].lower()))
+    parts.append(body(box(mid - 20, top - 80, mid + 20, top), GROUND, "Glass", texture="Textures/Terrain/glass"))
+    for x0, x1 in ((200, 420), (mirror(420), mirror(200))):
+        parts.append(body(box(x0, plat, x1, plat + 16), PLATFORM, "Wood", oneway=True, texture="Textures/Terrain/wood"))
+    for x0, x1 in ((160, 200), (mirror(200), mirror(160))):
+        parts.append(body(box(x0, plat, x1, floor), "Ladder", "Metal", texture="Textures/Terrain/ladder", layer="bg"))
     parts.append(body(box(mid - 700, floor - 300, mid - 500, floor - 100), texture="Textures/Terrain/backwall", layer="bg"))
-    spawn_y = floor - 80
-    for x in (200, 400, 600):
-        parts.append('  <spawn team="Red" x="%d" y="%d"/>\n' % (x, spawn_y))
-        parts.append('  <spawn team="Green" x="%d" y="%d"/>\n' % (width - x, spawn_y))
-    parts.append('  <base team="Red" x="150" y="%d"/>\n' % (floor - 5))
-    parts.append('  <base team="Green" x="%d" y="%d"/>\n' % (width - 150, floor - 5))
+    for x in (360, 430, 500):
+        parts.append('  <spawn team="Red" x="%d" y="%d"/>\n' % (x, floor - 80))
+        parts.append('  <spawn team="Green" x="%d" y="%d"/>\n' % (mirror(x), floor - 80))
+    parts.append('  <base team="Red" x="290" y="%d"/>\n' % (floor - 5))
+    parts.append('  <base team="Green" x="%d" y="%d"/>\n' % (mirror(290), floor - 5))
     parts.append('  <props layer="mid" alphaTest="true">\n')
-    parts.append('    <prop prefab="crate" x="%d" y="%d"/>\n' % (mid - 900, floor - 32))
-    parts.append('    <prop prefab="crate" x="%d" y="%d"/>\n' % (mid + 900, floor - 32))
-    parts.append('    <prop prefab="lamp" x="%d" y="%d"/>\n' % (mid, platform_y - 32))
+    for x in crates:
+        parts.append('    <prop prefab="crate" x="%d" y="%d"/>\n' % (x, floor - 32))
+    parts.append('    <prop prefab="lamp" x="%d" y="%d"/>\n' % (310, plat - 32))
     parts.append('  </props>\n')
     parts.append('  <props layer="bg" parallax="0.9" alphaTest="true">\n')
-    parts.append('    <prop prefab="barrel" x="%d" y="%d"/>\n' % (mid - 200, floor - 28))
+    parts.append('    <prop prefab="barrel" x="%d" y="%d"/>\n' % (mid - 900, floor - 28))
     parts.append('  </props>\n')
     parts.append('  <background prefab="sky" type="Parallax" parallax="0.2" x="0" y="%d" layer="5" scale="2"/>\n' % background_y)
     parts.append('  <background prefab="hills" type="Scroller" x="%d" y="%d" vx="0.2" layer="4"/>\n' % (mid, floor - 150))
-    parts.append('  <particle effect="Run_Dirt" x="%d" y="%d" background="true"/>\n' % (mid, floor - 10))
-    # waypoints: the floor every 200 px, and the platform reached by the ladder
-    wy = floor - 80
-    ids = []
-    for i, x in enumerate(range(200, width - 199, 200)):
-        ids.append((i + 1, x))
-        parts.append('  <waypoint id="%d" x="%d" y="%d"/>\n' % (i + 1, x, wy))
-    ladder_top = len(ids) + 1
-    plat_right = len(ids) + 2
-    parts.append('  <waypoint id="%d" x="%d" y="%d"/>\n' % (ladder_top, mid - 300, platform_y - 80))
-    parts.append('  <waypoint id="%d" x="%d" y="%d"/>\n' % (plat_right, mid + 250, platform_y - 80))
+    parts.append('  <particle effect="Run_Dirt" x="%d" y="%d" background="true"/>\n' % (mid, top - 10))
+
+    # waypoints 80 above the surface, across the floor and over the hill, clear of the crates and
+    # the glass, with the one nearest each flag just behind it, so that a bot coming in from the
+    # doorway stops on the flag; then one on each platform
+    half = [110, 250, 480, crates[0] - 100, crates[0] + 100, mid - 430, mid - 160]
+    xs = half + [mirror(x) for x in reversed(half)]
+    ids = [(i + 1, x) for i, x in enumerate(xs)]
+    for i, x in ids:
+        parts.append('  <waypoint id="%d" x="%d" y="%d"/>\n' % (i, x, ground(x) - 80))
     n = len(ids)
+    obstacles = [(c - 32, c + 32) for c in crates] + [(mid - 20, mid + 20), (160, 200), (mirror(200), mirror(160))]
     for k in range(n - 1):
-        a, b = ids[k][0], ids[k + 1][0]
+        (a, xa), (b, xb) = ids[k], ids[k + 1]
         flags = []
+        if any(xa < o[0] and xb > o[1] for o in obstacles): flags.append("Jump")
         if k == 0: flags.append("DefensiveLeft")
         if k == n - 2: flags.append("DefensiveRight")
         if k == 1: flags.append("Team2")
         if k == n - 3: flags.append("Team1")
-        if abs(ids[k][1] - mid) <= 300: flags.append("KillFloor")
-        if k in (2, n - 4): flags.append("Cover")
+        if abs((xa + xb) / 2 - mid) < HILL_BASE: flags.append("KillFloor")
         t = ", ".join(flags)
         parts.append('  <edge a="%d" b="%d"%s/>\n' % (a, b, ' typeA="%s" typeB="%s"' % (t, t) if t else ""))
-    ladder_bottom = min(ids, key=lambda p: abs(p[1] - (mid - 300)))[0]
-    parts.append('  <edge a="%d" b="%d"/>\n' % (ladder_bottom, ladder_top))
-    parts.append('  <edge a="%d" b="%d" typeA="KillFloor" typeB="KillFloor"/>\n' % (ladder_top, plat_right))
-    jump_down = min(ids, key=lambda p: abs(p[1] - (mid + 400)))[0]
-    parts.append('  <edge a="%d" b="%d" typeA="Jump" typeB="Jump"/>\n' % (plat_right, jump_down))
+    # in each base: up the ladder from the floor to the platform, and down through it
+    for foot, down, x in ((3, 2, 260), (n - 2, n - 1, mirror(260))):
+        n += 1
+        parts.append('  <waypoint id="%d" x="%d" y="%d"/>\n' % (n, x, plat - 80))
+        parts.append('  <edge a="%d" b="%d" typeA="Cover" typeB="Cover"/>\n' % (foot, n))
+        parts.append('  <edge a="%d" b="%d" typeA="Jump" typeB="Jump"/>\n' % (n, down))
     parts.append('</map>\n')
     write("Maps/%s.xml" % name, "".join(parts))
 
 
-make_map("Bridge", 3000, 1000, 780, ["Concrete", "Dirt", "Metal"], 300)
-make_map("Trainyard", 3400, 1100, 880, ["Metal", "Concrete", "Dirt"], 400)
-make_map("Complex", 2800, 900, 680, ["Concrete", "Metal", "Dirt"], 200)
+make_map("Bridge", 3000, 1000, ["Concrete", "Dirt", "Metal"], 300)
+make_map("Trainyard", 3400, 1100, ["Metal", "Concrete", "Dirt"], 400)
+make_map("Complex", 2800, 900, ["Concrete", "Metal", "Dirt"], 200)
 
 # ---------------------------------------------------------------- skeletons
 BONE = ('<bone id="%d" pos="%s,%s" rotOffset="0" rot="0" rec="%d,%d,%d,%d" Origin="%s,%s" SegmentLength="0" '

@@ -16,6 +16,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Media;
 using ProjectX;
 using ProjectX.Gameplay.Entity;
+using ProjectX.Gameplay.Soldier;
 using ProjectX.Graphics;
 using Xunit;
 
@@ -108,9 +109,27 @@ namespace ProjectX.Tests.Game
                 var green = new FlagBase(Team.Green);
                 Loader.LoadCTF(map, red, green);
                 Assert.True(red.Position.X < green.Position.X);
+                Loader.LoadProps(map, new List<QuadLayer>(), new List<QuadLayer>(), new List<QuadLayer>(), GlobalShare.Layers);
                 GlobalShare.Layers = null;
 
                 Assert.True(Loader.LoadWaypoints(map, out var points, out var edges));
+                // No waypoint lies inside a body, and a soldier following an edge over a crate, the
+                // glass or a ladder's foot jumps.
+                List<Polygon> solid = engine.Bodies.SelectMany(b => b.Polygons).ToList();
+                foreach (WayPoint p in points.Values)
+                    Assert.False(solid.Any(poly => Enumerable.Range(0, poly.Vertices.Count).All(i =>
+                        Vector2.Dot(poly.Normals[i], p.Position - poly._body.GetWorldPoint(poly.Vertices[i])) < 0)),
+                        map + " waypoint " + p.ID + " lies inside a body");
+                var obstacles = solid.Where(poly => poly.Type == CollisionCatagory.Ladder || poly._body.Material == Material.Glass
+                    || poly.Type == CollisionCatagory.Wall && poly._body.Material == Material.Wood).ToList();
+                Assert.Equal(5, obstacles.Count);
+                foreach (WayEdge e in edges.Values)
+                {
+                    Vector2 a = e.WayPoint1.Position, b = e.WayPoint2.Position;
+                    if (obstacles.Any(o => Math.Min(a.X, b.X) < o.Aabb.LowerBound.X && Math.Max(a.X, b.X) > o.Aabb.UpperBound.X
+                            && o.Aabb.LowerBound.Y < Math.Max(a.Y, b.Y) + 80 && o.Aabb.UpperBound.Y > Math.Min(a.Y, b.Y) - Soldier.HalfHeight))
+                        Assert.True((e.TypeA & e.TypeB & WayEdgeType.Jump) != 0, map + " edge " + e.Name + " crosses an obstacle without a jump");
+                }
                 WayEdge any = edges.Values.First();
                 Assert.Same(edges[WayEdge.Hash(any.WayPoint2.ID, any.WayPoint1.ID)], any);
                 var lib = new HashSet<WayEdgeType>(edges.Values.SelectMany(e => new[] { e.TypeA, e.TypeB })

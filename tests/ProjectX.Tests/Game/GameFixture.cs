@@ -24,6 +24,7 @@ namespace ProjectX.Tests.Game
         public readonly string SaveDir = Directory.CreateTempSubdirectory().FullName;
         public readonly ProjectXGame Game;
         readonly List<Keys> _keys;
+        TimeSpan _played;
 
         /// <summary>
         /// The options as the game read them at start: music, brightness, contrast, auto-hide
@@ -71,6 +72,22 @@ namespace ProjectX.Tests.Game
                 Game.RunOneFrame();
             Assert.True(condition(), "the game did not get there in " + maxFrames + " frames; screens: " +
                 string.Join(", ", GlobalShare.ScreenManager.screens.Select(s => s.GetType().Name + " " + s.ScreenState)));
+        }
+
+        /// <summary>
+        /// Runs the game's own update in steps of 1/60 s without drawing, faster than real time,
+        /// until the condition holds or the given seconds of play have passed.
+        /// </summary>
+        public void Play(Func<bool> condition, int maxSeconds)
+        {
+            MethodInfo update = typeof(Microsoft.Xna.Framework.Game).GetMethod("DoUpdate", BindingFlags.NonPublic | BindingFlags.Instance);
+            var step = TimeSpan.FromSeconds(1 / 60.0);
+            for (int i = 0; i < maxSeconds * 60 && !condition(); i++)
+            {
+                _played += step;
+                update.Invoke(Game, new object[] { new Microsoft.Xna.Framework.GameTime(_played, step) });
+            }
+            Assert.True(condition(), "the game did not get there in " + maxSeconds + " s of play");
         }
 
         /// <summary>

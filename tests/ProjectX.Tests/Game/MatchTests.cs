@@ -1,8 +1,10 @@
 using System.Linq;
 using System.Reflection;
 using Discord.Collisions;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using ProjectX;
+using ProjectX.Entity.AI;
 using ProjectX.Gameplay;
 using ProjectX.Gameplay.Soldier;
 using ProjectX.ScreenManagment;
@@ -109,7 +111,7 @@ namespace ProjectX.Tests.Game
 
             g.Until(() => { me.Position = enemyFlag.Position; return enemyFlag.Carrier == me; }, 300);
             Assert.Equal(FlagState.EnRoute, enemyFlag.State);
-            g.Until(() => { me.Position = home.Position - new Microsoft.Xna.Framework.Vector2(0, 80); return RulesEngine.GetScore(GlobalShare.LocalPlayer.Team) == score + 1; }, 300);
+            g.Until(() => { me.Position = home.Position - new Vector2(0, 80); return RulesEngine.GetScore(GlobalShare.LocalPlayer.Team) == score + 1; }, 300);
             g.Until(() => enemyFlag.State == FlagState.Flying, 300);
 
             // A tie when time runs out is sudden death; the score limit then ends the match.
@@ -120,6 +122,14 @@ namespace ProjectX.Tests.Game
             RulesEngine.RedScore = world.WinningScore;
             g.Until(() => world.GameWon, 60);
             g.Until(() => g.Top is LobbyScreen && g.Top.ScreenState == ScreenState.Active, 1800);
+        }
+
+        [Fact]
+        public void InCaptureTheFlagABotTakesTheEnemyFlagWhileThePlayerIdles()
+        {
+            World world = StartMatch(GameType.CaptureTheFlag, "Complex");
+            g.Play(() => world.FlagRed.Carrier is AIUnit || world.FlagGreen.Carrier is AIUnit, 480);
+            g.QuitMatch();
         }
 
         [Fact]
@@ -175,22 +185,29 @@ namespace ProjectX.Tests.Game
             g.QuitMatch();
         }
 
+        /// <summary>
+        /// The first of the loaded map's polygons that matches.
+        /// </summary>
+        Polygon MapPolygon(System.Func<Polygon, bool> match)
+        {
+            return GlobalShare.CollisionEngine.LevelBodies.SelectMany(b => b.Polygons).First(match);
+        }
+
         [Fact]
         public void ASoldierWalkingRightPastTheLadderFootIsNotPushedBack()
         {
             StartMatch(GameType.Deathmatch, "Bridge");
             Soldier me = GlobalShare.LocalPlayer.Soldier;
-            Polygon ladder = GlobalShare.CollisionEngine.LevelBodies.SelectMany(b => b.Polygons)
-                .Where(p => p.Type == CollisionCatagory.Ladder).OrderBy(p => p.Aabb.UpperBound.Y).Last();
+            Polygon ladder = MapPolygon(p => p.Type == CollisionCatagory.Ladder);
             float foot = ladder.Aabb.UpperBound.Y - Soldier.HalfHeight;
-            me.Position = new Microsoft.Xna.Framework.Vector2(ladder.Aabb.LowerBound.X - 60, foot);
+            me.Position = new Vector2(ladder.Aabb.LowerBound.X - 60, foot);
             g.Frames(60);
             // The mouse is read against the screen's centre: a move to the right aims right.
             Mouse.SetPosition(1200, 360);
             g.Frames(2);
             Assert.Equal(Facing.Right, me.FacingDirection);
             // Overlapping the ladder's foot, left of its middle, as when the soldier steps off it.
-            me.Position = new Microsoft.Xna.Framework.Vector2((ladder.Aabb.LowerBound.X + ladder.Aabb.UpperBound.X) / 2 - 10, foot);
+            me.Position = new Vector2((ladder.Aabb.LowerBound.X + ladder.Aabb.UpperBound.X) / 2 - 10, foot);
             g.Hold(30, Keys.D);
             Assert.True(me.Position.X > ladder.Aabb.UpperBound.X, "held at x=" + me.Position.X);
             g.QuitMatch();
@@ -201,19 +218,21 @@ namespace ProjectX.Tests.Game
         {
             StartMatch(GameType.Deathmatch, "Bridge");
             Soldier me = GlobalShare.LocalPlayer.Soldier;
-            me.Position = new Microsoft.Xna.Framework.Vector2(1400, 780 - Soldier.HalfHeight - 100);
+            Polygon platform = MapPolygon(p => p._body.OneWay);
+            Polygon ladder = MapPolygon(p => p.Type == CollisionCatagory.Ladder);
+            me.Position = new Vector2(platform._body.Position.X, platform.Aabb.LowerBound.Y - Soldier.HalfHeight - 100);
             g.Until(() => me.IsOnGround && me.StandingBody != null && me.StandingBody.OneWay, 120);
             g.Hold(10, Keys.S);
             g.Hold(4, Keys.S, Keys.Space);
-            g.Until(() => me.Position.Y > 800, 120);
+            g.Until(() => me.Position.Y > platform.Aabb.UpperBound.Y, 120);
             g.Until(() => me.IsOnGround, 300);
 
             int life = me.Life;
-            me.Position = new Microsoft.Xna.Framework.Vector2(2200, 100);
+            me.Position = new Vector2(1000, 100);
             g.Until(() => !me.IsOnGround, 30);
             g.Until(() => me.IsOnGround, 300);
             Assert.True(me.Life < life);
-            var at = new Microsoft.Xna.Framework.Vector2(1238, 1000 - Soldier.HalfHeight);
+            var at = new Vector2(ladder.Aabb.UpperBound.X + 18, ladder.Aabb.UpperBound.Y - Soldier.HalfHeight);
             me.Position = at;
             g.Until(() => me.IsOnGround, 120);
             g.Hold(60, Keys.A, Keys.W);

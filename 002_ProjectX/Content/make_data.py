@@ -95,6 +95,8 @@ def make_map(name, width, floor, materials, background_y):
         return width - x
 
     crates = (mid - HILL_BASE - 150, mid + HILL_BASE + 150)
+    ladders = ((160, 200), (mirror(200), mirror(160)))
+    glass = (mid - 20, mid + 20)
     plat = floor - 230
     parts = ['<map name="%s">\n' % name, '  <bounds x="0" y="0" width="%d" height="%d"/>\n' % (width, floor + 400)]
     third = width // 3
@@ -107,10 +109,10 @@ def make_map(name, width, floor, materials, background_y):
         parts.append(body(box(x0, floor - 600, x1, floor - 160), "Wall", "Concrete", texture="Textures/Terrain/concrete"))
     parts.append(body([(mid - HILL_TOP, top), (mid + HILL_TOP, top), (mid + HILL_BASE, floor), (mid - HILL_BASE, floor)],
                       GROUND, materials[1], texture="Textures/Terrain/%s" % materials[1].lower()))
-    parts.append(body(box(mid - 20, top - 80, mid + 20, top), GROUND, "Glass", texture="Textures/Terrain/glass"))
+    parts.append(body(box(glass[0], top - 80, glass[1], top), GROUND, "Glass", texture="Textures/Terrain/glass"))
     for x0, x1 in ((200, 420), (mirror(420), mirror(200))):
         parts.append(body(box(x0, plat, x1, plat + 16), PLATFORM, "Wood", oneway=True, texture="Textures/Terrain/wood"))
-    for x0, x1 in ((160, 200), (mirror(200), mirror(160))):
+    for x0, x1 in ladders:
         parts.append(body(box(x0, plat, x1, floor), "Ladder", "Metal", texture="Textures/Terrain/ladder", layer="bg"))
     parts.append(body(box(mid - 700, floor - 300, mid - 500, floor - 100), texture="Textures/Terrain/backwall", layer="bg"))
     for x in (360, 430, 500):
@@ -139,7 +141,7 @@ def make_map(name, width, floor, materials, background_y):
     for i, x in ids:
         parts.append('  <waypoint id="%d" x="%d" y="%d"/>\n' % (i, x, ground(x) - 80))
     n = len(ids)
-    obstacles = [(c - 32, c + 32) for c in crates] + [(mid - 20, mid + 20), (160, 200), (mirror(200), mirror(160))]
+    obstacles = [(c - 32, c + 32) for c in crates] + [glass] + list(ladders)
     for k in range(n - 1):
         (a, xa), (b, xb) = ids[k], ids[k + 1]
         flags = []

@@ -76,18 +76,35 @@ namespace ProjectX.Tests.Game
 
         /// <summary>
         /// Runs the game's own update in steps of 1/60 s without drawing, faster than real time,
-        /// until the condition holds or the given seconds of play have passed.
+        /// with the given keys held, until the condition holds or the given seconds of play have
+        /// passed.
         /// </summary>
-        public void Play(Func<bool> condition, int maxSeconds)
+        public void Play(Func<bool> condition, int maxSeconds, params Keys[] keys)
+        {
+            Step(maxSeconds * 60, condition, keys);
+            Assert.True(condition(), "the game did not get there in " + maxSeconds + " s of play");
+        }
+
+        /// <summary>
+        /// Holds the keys down for the given number of 1/60 s steps of the game's own update.
+        /// </summary>
+        public void Hold(int steps, params Keys[] keys)
+        {
+            Step(steps, () => false, keys);
+        }
+
+        void Step(int steps, Func<bool> until, Keys[] keys)
         {
             MethodInfo update = typeof(Microsoft.Xna.Framework.Game).GetMethod("DoUpdate", BindingFlags.NonPublic | BindingFlags.Instance);
             var step = TimeSpan.FromSeconds(1 / 60.0);
-            for (int i = 0; i < maxSeconds * 60 && !condition(); i++)
+            _keys.AddRange(keys);
+            for (int i = 0; i < steps && !until(); i++)
             {
                 _played += step;
                 update.Invoke(Game, new object[] { new Microsoft.Xna.Framework.GameTime(_played, step) });
             }
-            Assert.True(condition(), "the game did not get there in " + maxSeconds + " s of play");
+            foreach (Keys key in keys)
+                _keys.Remove(key);
         }
 
         /// <summary>
@@ -102,14 +119,6 @@ namespace ProjectX.Tests.Game
                 _keys.Remove(key);
                 Frames(2);
             }
-        }
-
-        public void Hold(int frames, params Keys[] keys)
-        {
-            _keys.AddRange(keys);
-            Frames(frames);
-            foreach (Keys key in keys)
-                _keys.Remove(key);
         }
 
         /// <summary>

@@ -40,7 +40,7 @@ namespace ProjectX.Tests.Game
             Assert.True(done());
         }
 
-        World StartMatch(GameType type, string map)
+        World StartMatch(GameType type, string map, int bots)
         {
             g.ToMainMenu();
             g.Choose(0);
@@ -49,6 +49,7 @@ namespace ProjectX.Tests.Game
             World world = GlobalShare.world;
             Set(lobby, 0, () => world.GameType == type);
             Set(lobby, 1, () => world.MapName == map);
+            Set(lobby, 4, () => world.BotLimitIndex == bots);
             g.Press(Keys.X);
             g.Until(() => g.Find<GameplayScreen>() != null && world.Initialized, 1200);
             for (int i = 0; i < 40 && !GlobalShare.LocalPlayer.Soldier.Active; i++)
@@ -60,10 +61,26 @@ namespace ProjectX.Tests.Game
             return world;
         }
 
+        /// <summary>
+        /// The mouse is read against the screen's centre, and each move to one side turns the
+        /// aim that way. The first step lets the skeleton catch up with a soldier just placed.
+        /// </summary>
+        void Face(Soldier me, Facing facing)
+        {
+            g.Hold(1);
+            int moves = 0;
+            do
+            {
+                Mouse.SetPosition(facing == Facing.Right ? 1200 : 80, 360);
+                g.Hold(1);
+            } while (me.FacingDirection != facing && ++moves < 3);
+            Assert.Equal(facing, me.FacingDirection);
+        }
+
         [Fact]
         public void DeathmatchOnBridgePlaysWithBotsAndEndsOnTheScoreLimit()
         {
-            World world = StartMatch(GameType.Deathmatch, "Bridge");
+            World world = StartMatch(GameType.Deathmatch, "Bridge", 7);
             g.Until(() => world.AImanager.AiUnits.Any(bot => bot.Active && bot.Current != null), 600);
             var firstNodes = world.AImanager.AiUnits.ToDictionary(bot => bot, bot => bot.Current);
             // The bots walk the waypoint graph: one of them reaches another waypoint.
@@ -80,7 +97,7 @@ namespace ProjectX.Tests.Game
         [Fact]
         public void TeamDeathmatchOnComplexShowsScoresStatsAndPauseAndEndsOnTheTimeLimit()
         {
-            World world = StartMatch(GameType.TeamDeathmatch, "Complex");
+            World world = StartMatch(GameType.TeamDeathmatch, "Complex", 7);
             g.Hold(5, Keys.Tab);
             Assert.True(world.ScoreScreen.Visible);
             g.Frames(2);
@@ -102,7 +119,7 @@ namespace ProjectX.Tests.Game
         [Fact]
         public void CaptureTheFlagOnTrainyardCapturesGoesToSuddenDeathOnATieAndEndsOnTheScoreLimit()
         {
-            World world = StartMatch(GameType.CaptureTheFlag, "Trainyard");
+            World world = StartMatch(GameType.CaptureTheFlag, "Trainyard", 0);
             Soldier me = GlobalShare.LocalPlayer.Soldier;
             bool red = GlobalShare.LocalPlayer.Team == Team.Red;
             Flag enemyFlag = red ? world.FlagGreen : world.FlagRed;
@@ -127,7 +144,7 @@ namespace ProjectX.Tests.Game
         [Fact]
         public void InCaptureTheFlagABotTakesTheEnemyFlagWhileThePlayerIdles()
         {
-            World world = StartMatch(GameType.CaptureTheFlag, "Complex");
+            World world = StartMatch(GameType.CaptureTheFlag, "Complex", 7);
             g.Play(() => world.FlagRed.Carrier is AIUnit || world.FlagGreen.Carrier is AIUnit, 480);
             g.QuitMatch();
         }
@@ -135,7 +152,7 @@ namespace ProjectX.Tests.Game
         [Fact]
         public void AKilledBotCountsForItsKillerDropsAPackAndRespawns()
         {
-            World world = StartMatch(GameType.Deathmatch, "Complex");
+            World world = StartMatch(GameType.Deathmatch, "Complex", 1);
             Soldier me = GlobalShare.LocalPlayer.Soldier;
             g.Until(() => world.AImanager.AiUnits.Any(b => b.Active && b.Life > 0), 600);
             var bot = world.AImanager.AiUnits.First(b => b.Active && b.Life > 0);
@@ -161,9 +178,10 @@ namespace ProjectX.Tests.Game
         [Fact]
         public void TheSoldierWalksJumpsSwitchesWeaponsReloadsAndThrowsAGrenadeFromTheKeyboard()
         {
-            StartMatch(GameType.Deathmatch, "Bridge");
+            StartMatch(GameType.Deathmatch, "Bridge", 0);
             Soldier me = GlobalShare.LocalPlayer.Soldier;
             g.Until(() => me.IsOnGround, 300);
+            Face(me, Facing.Right);
             float x = me.Position.X;
             g.Hold(40, Keys.D);
             Assert.True(me.Position.X > x + 20);
@@ -196,16 +214,13 @@ namespace ProjectX.Tests.Game
         [Fact]
         public void ASoldierWalkingRightPastTheLadderFootIsNotPushedBack()
         {
-            StartMatch(GameType.Deathmatch, "Bridge");
+            StartMatch(GameType.Deathmatch, "Bridge", 0);
             Soldier me = GlobalShare.LocalPlayer.Soldier;
             Polygon ladder = MapPolygon(p => p.Type == CollisionCatagory.Ladder);
             float foot = ladder.Aabb.UpperBound.Y - Soldier.HalfHeight;
             me.Position = new Vector2(ladder.Aabb.LowerBound.X - 60, foot);
-            g.Frames(60);
-            // The mouse is read against the screen's centre: a move to the right aims right.
-            Mouse.SetPosition(1200, 360);
-            g.Frames(2);
-            Assert.Equal(Facing.Right, me.FacingDirection);
+            g.Until(() => me.IsOnGround, 120);
+            Face(me, Facing.Right);
             // Overlapping the ladder's foot, left of its middle, as when the soldier steps off it.
             me.Position = new Vector2((ladder.Aabb.LowerBound.X + ladder.Aabb.UpperBound.X) / 2 - 10, foot);
             g.Hold(30, Keys.D);
@@ -216,7 +231,7 @@ namespace ProjectX.Tests.Game
         [Fact]
         public void TheSoldierClimbsTheLadderDropsThroughThePlatformAndTakesFallDamage()
         {
-            StartMatch(GameType.Deathmatch, "Bridge");
+            StartMatch(GameType.Deathmatch, "Bridge", 0);
             Soldier me = GlobalShare.LocalPlayer.Soldier;
             Polygon platform = MapPolygon(p => p._body.OneWay);
             Polygon ladder = MapPolygon(p => p.Type == CollisionCatagory.Ladder);
@@ -235,9 +250,8 @@ namespace ProjectX.Tests.Game
             var at = new Vector2(ladder.Aabb.UpperBound.X + 18, ladder.Aabb.UpperBound.Y - Soldier.HalfHeight);
             me.Position = at;
             g.Until(() => me.IsOnGround, 120);
-            g.Hold(60, Keys.A, Keys.W);
-            Assert.Equal(Soldier_State.Climbing, me.StateMachine.CurrentState.State);
-            Assert.True(me.Position.Y < at.Y - 30);
+            Face(me, Facing.Left);
+            g.Play(() => me.StateMachine.CurrentState.State == Soldier_State.Climbing && me.Position.Y < at.Y - 30, 2, Keys.A, Keys.W);
 
             g.QuitMatch();
         }

@@ -134,7 +134,7 @@ namespace ProjectX.Tests.Game
             // A tie when time runs out is sudden death; the score limit then ends the match.
             RulesEngine.RedScore = RulesEngine.GreenScore = 1;
             world.TotalElapsedTime = world.MaxTime + 1;
-            g.Until(() => world.SuddenDeath, 60);
+            g.Play(() => world.SuddenDeath, 1);
             Assert.False(world.GameWon);
             RulesEngine.RedScore = world.WinningScore;
             g.Until(() => world.GameWon, 60);

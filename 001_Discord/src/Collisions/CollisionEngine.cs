@@ -196,7 +196,7 @@ namespace Discord.Collisions
 
 		public void LoadLevel(List<Body> bodies)
 		{
-			LevelBodies = bodies;
+			LevelBodies = new List<Body>();
 			LevelBodies.AddRange(bodies);
 		}
 

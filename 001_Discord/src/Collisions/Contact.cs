@@ -34,10 +34,9 @@ namespace Discord.Collisions
 
 			Flags = 0;
 
-			NodeA.Other = null;
-			NodeA.Poly = null;
-			NodeB.Poly = null;
-			NodeB.Other = null;
+			NodeA = null;
+			NodeB = null;
+			LinkedListNode = new LinkedListNode<Contact>(this);
 		}
 
 		public Polygon GetPolyA
@@ -94,6 +93,7 @@ namespace Discord.Collisions
 		{
 			this._polyA = polyA;
 			this._polyB = polyB;
+			Flags = 0;
 		}
 
 		public static void Destroy(Contact contact)

@@ -134,12 +134,6 @@ namespace Discord.Graphics {
 			if (!hasBegun) {
 				throw new InvalidOperationException("Begin must be called before End can be called.");
 			}
-			if (primitiveType == PrimitiveType.TriangleList) {
-				// Rebuilds vertices from every slot of the array, not only the filled ones.
-				// positionInBuffer is left as is, so Flush draws positionInBuffer / 3 triangles
-				// from the new array.
-				vertices = GetTriangleStrip( vertices, 2).ToArray();
-			}
 			Flush();
 			hasBegun = false;
 		}

@@ -16,6 +16,7 @@ namespace ProjectX.Tests.Engine
             NetworkSession session = NetworkSession.EndCreate(NetworkSession.BeginCreate(NetworkSessionType.Local,
                 Gamer.SignedInGamers, 8, 0, new NetworkSessionProperties(), null, null));
             Assert.Equal(NetworkSessionState.Lobby, session.SessionState);
+            Assert.False(session.IsDisposed);
             LocalNetworkGamer me = session.LocalGamers[0];
             Assert.Same(me, session.Host);
             Assert.Equal(Gamer.SignedInGamers[PlayerIndex.Two].Gamertag, me.Gamertag);
@@ -38,6 +39,8 @@ namespace ProjectX.Tests.Engine
             Assert.Equal(1, reader.Length);
             Assert.True(reader.ReadBoolean());
             Assert.False(me.IsDataAvailable);
+            session.Dispose();
+            Assert.True(session.IsDisposed);
         }
 
         [Fact]

@@ -78,7 +78,7 @@ namespace Microsoft.Xna.Framework.Net
 		/// </summary>
 		public NetworkSession()
 		{
-			this.kernelHandle = 0u;
+			this.kernelHandle = 1u;
 			this.sessionType = NetworkSessionType.Local;
 			this.maxGamers = 1;
 			this.privateGamerSlots = 0;
@@ -261,6 +261,7 @@ namespace Microsoft.Xna.Framework.Net
 
 		private void Dispose(bool disposing)
 		{
+			this.kernelHandle = 0u;
 		}
 
 		/// <summary>

@@ -576,12 +576,11 @@ namespace Discord.Particles
         private static void Vector2ToReader(XmlElement parent, XmlDocument doc, Vector2 value)
         {
             var x = doc.CreateElement("X");
-            // ToString() here uses the current culture while the reader parses with
-            // InvariantCulture, so on a machine with a comma decimal separator a saved value like
-            // 0,5 fails float.Parse when loaded.
-            x.InnerText = value.X.ToString();
+            // Values are written with InvariantCulture to match the reader, which parses with
+            // InvariantCulture.
+            x.InnerText = value.X.ToString(CultureInfo.InvariantCulture);
             var y = doc.CreateElement("Y");
-            y.InnerText = value.Y.ToString();
+            y.InnerText = value.Y.ToString(CultureInfo.InvariantCulture);
             parent.AppendChild(x);
             parent.AppendChild(y);
         }
@@ -589,13 +588,13 @@ namespace Discord.Particles
         private static void Vector4ToReader(XmlElement parent, XmlDocument doc, Vector4 value)
         {
             var x = doc.CreateElement("X");
-            x.InnerText = value.X.ToString();
+            x.InnerText = value.X.ToString(CultureInfo.InvariantCulture);
             var y = doc.CreateElement("Y");
-            y.InnerText = value.Y.ToString();
+            y.InnerText = value.Y.ToString(CultureInfo.InvariantCulture);
             var z = doc.CreateElement("Z");
-            z.InnerText = value.Z.ToString();
+            z.InnerText = value.Z.ToString(CultureInfo.InvariantCulture);
             var w = doc.CreateElement("W");
-            w.InnerText = value.W.ToString();
+            w.InnerText = value.W.ToString(CultureInfo.InvariantCulture);
             parent.AppendChild(x);
             parent.AppendChild(y);
             parent.AppendChild(z);
@@ -610,7 +609,7 @@ namespace Discord.Particles
                 var valueElm = xmlDocument.CreateElement("c");
                 // Only key values are written, matching ReadCurve, which rebuilds positions from
                 // the order; key positions and tangents are not kept.
-                valueElm.InnerText = item.Value.ToString();
+                valueElm.InnerText = item.Value.ToString(CultureInfo.InvariantCulture);
                 curveElm.AppendChild(valueElm);
             }
 
@@ -619,10 +618,8 @@ namespace Discord.Particles
 
         public static void Save(string filename, ParticleEffect obj)
         {
-            // The old file is deleted before the new document is built, so an exception while
-            // building loses the previous file.
-            if (File.Exists(filename)) File.Delete(filename);
-
+            // The document is written to a temporary file first and the old file is replaced
+            // only once writing has succeeded.
             var xdoc = new XmlDocument();
 
             var xPE = xdoc.CreateElement("ParticleEffect");
@@ -643,7 +640,10 @@ namespace Discord.Particles
 
             xdoc.AppendChild(xPE);
 
-            xdoc.Save(filename);
+            var tempFile = filename + ".tmp";
+            xdoc.Save(tempFile);
+            if (File.Exists(filename)) File.Delete(filename);
+            File.Move(tempFile, filename);
         }
 
         private static void SaveParticleSystem(ParticleSystem ps, XmlDocument xdoc, XmlElement xmlElement)
@@ -678,43 +678,43 @@ namespace Discord.Particles
             var TweenColor = xdoc.CreateElement("TweenColor");
             TweenColor.InnerText = ps.TweenColor.ToString();
             var Duration = xdoc.CreateElement("Duration");
-            Duration.InnerText = ps.Duration.ToString();
+            Duration.InnerText = ps.Duration.ToString(CultureInfo.InvariantCulture);
             var InitDelay = xdoc.CreateElement("InitialDelay");
-            InitDelay.InnerText = ps.InitialDelay.ToString();
+            InitDelay.InnerText = ps.InitialDelay.ToString(CultureInfo.InvariantCulture);
             var PPS = xdoc.CreateElement("ParticlesPerSecond");
-            PPS.InnerText = ps.ParticlesPerSecond.ToString();
+            PPS.InnerText = ps.ParticlesPerSecond.ToString(CultureInfo.InvariantCulture);
             var ParticleMinDuration = xdoc.CreateElement("DurationMinimum");
-            ParticleMinDuration.InnerText = ps.DurationMinimum.ToString();
+            ParticleMinDuration.InnerText = ps.DurationMinimum.ToString(CultureInfo.InvariantCulture);
             var ParticleMaxDuration = xdoc.CreateElement("DurationMaximum");
-            ParticleMaxDuration.InnerText = ps.DurationMaximum.ToString();
+            ParticleMaxDuration.InnerText = ps.DurationMaximum.ToString(CultureInfo.InvariantCulture);
             var accMin = xdoc.CreateElement("AccelerationMinimum");
-            accMin.InnerText = ps.AccelerationMinimum.ToString();
+            accMin.InnerText = ps.AccelerationMinimum.ToString(CultureInfo.InvariantCulture);
             var accMax = xdoc.CreateElement("AccelerationMaximum");
-            accMax.InnerText = ps.AccelerationMaximum.ToString();
+            accMax.InnerText = ps.AccelerationMaximum.ToString(CultureInfo.InvariantCulture);
             var velMin = xdoc.CreateElement("VelocityMinimum");
-            velMin.InnerText = ps.VelocityMinimum.ToString();
+            velMin.InnerText = ps.VelocityMinimum.ToString(CultureInfo.InvariantCulture);
             var velMax = xdoc.CreateElement("VelocityMaximum");
-            velMax.InnerText = ps.VelocityMaximum.ToString();
+            velMax.InnerText = ps.VelocityMaximum.ToString(CultureInfo.InvariantCulture);
             var scaleMin = xdoc.CreateElement("ScaleMinimum");
-            scaleMin.InnerText = ps.ScaleMinimum.ToString();
+            scaleMin.InnerText = ps.ScaleMinimum.ToString(CultureInfo.InvariantCulture);
             var scaleMax = xdoc.CreateElement("ScaleMaximum");
-            scaleMax.InnerText = ps.ScaleMaximum.ToString();
+            scaleMax.InnerText = ps.ScaleMaximum.ToString(CultureInfo.InvariantCulture);
             var OpMin = xdoc.CreateElement("OpacityMinimum");
-            OpMin.InnerText = ps.OpacityMinimum.ToString();
+            OpMin.InnerText = ps.OpacityMinimum.ToString(CultureInfo.InvariantCulture);
             var OpMax = xdoc.CreateElement("OpacityMaximum");
-            OpMax.InnerText = ps.OpacityMaximum.ToString();
+            OpMax.InnerText = ps.OpacityMaximum.ToString(CultureInfo.InvariantCulture);
             var ReleaseAngleMin = xdoc.CreateElement("ReleaseAngleMinimum");
-            ReleaseAngleMin.InnerText = ps.ReleaseAngleMinimum.ToString();
+            ReleaseAngleMin.InnerText = ps.ReleaseAngleMinimum.ToString(CultureInfo.InvariantCulture);
             var ReleaseAngleMax = xdoc.CreateElement("ReleaseAngleMaximum");
-            ReleaseAngleMax.InnerText = ps.ReleaseAngleMaximum.ToString();
+            ReleaseAngleMax.InnerText = ps.ReleaseAngleMaximum.ToString(CultureInfo.InvariantCulture);
             var ReleaseDistMin = xdoc.CreateElement("ReleaseDistanceMinimum");
-            ReleaseDistMin.InnerText = ps.ReleaseDistanceMinimum.ToString();
+            ReleaseDistMin.InnerText = ps.ReleaseDistanceMinimum.ToString(CultureInfo.InvariantCulture);
             var ReleaseDistMax = xdoc.CreateElement("ReleaseDistanceMaximum");
-            ReleaseDistMax.InnerText = ps.ReleaseDistanceMaximum.ToString();
+            ReleaseDistMax.InnerText = ps.ReleaseDistanceMaximum.ToString(CultureInfo.InvariantCulture);
             var AngVelMin = xdoc.CreateElement("AngularVelocityMin");
-            AngVelMin.InnerText = ps.AngularVelocityMin.ToString();
+            AngVelMin.InnerText = ps.AngularVelocityMin.ToString(CultureInfo.InvariantCulture);
             var AngVelMax = xdoc.CreateElement("AngularVelocityMax");
-            AngVelMax.InnerText = ps.AngularVelocityMax.ToString();
+            AngVelMax.InnerText = ps.AngularVelocityMax.ToString(CultureInfo.InvariantCulture);
             var el_gravity = xdoc.CreateElement("Gravity");
             el_gravity.InnerText = ps.Gravity.ToString();
             var WindResistance = xdoc.CreateElement("WindResistance");

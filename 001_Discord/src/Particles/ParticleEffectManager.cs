@@ -339,6 +339,14 @@ namespace Discord.Particles
                 pe.Reset();
                 pe.Active = true;
 
+                for (int a = FollowList.Count - 1; a >= 0; a--)
+                {
+                    if (FollowList[a].PSystem == pe)
+                    {
+                        FollowList.RemoveAt(a);
+                    }
+                }
+
 
                 if (gameplayObject != null)
                 {
@@ -348,6 +356,9 @@ namespace Discord.Particles
                 // Position is set after the follow entry is added; UpdatePre overwrites it with
                 // the owner's position on the next frame.
                 pe.Position = position;
+                // An on-screen spawn is busy at once, so a second spawn this frame takes another
+                // instance; an off-screen one stays free, as GetParticleEffect allows.
+                pe.IsVisible = AABB.Intersects(pe.BoundingBox, CameraBounding);
 
                 // Guards against adding a reused, still-listed instance to the active list twice.
                 if (!pe.IsinActiveList)

@@ -61,6 +61,7 @@ namespace Discord.Particles
         public static void Load(string path)
         {
             Definitions = new Dictionary<string, List<TextureDefinition>>();
+            HasLoaded = true;
 
             path += "/xml/TextureDefinitions.xml";
 

@@ -32,6 +32,8 @@ namespace ProjectX.Tests.Engine
         public void Dispose()
         {
             Directory.Delete(_dir, true);
+            // The game reads the shipped texture definitions, so those loaded here are replaced.
+            TextureDefinition.Load(Discord.Utility.GetXMLPath("Content/particles"));
         }
 
         string Write(string name, string text)

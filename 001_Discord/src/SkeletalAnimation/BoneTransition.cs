@@ -1,4 +1,5 @@
 using Microsoft.Xna.Framework;
+using System.Globalization;
 using System.Linq;
 using System.Xml;
 
@@ -97,9 +98,7 @@ namespace Discord.SkeletalAnimation
             boneTransitionNode.Attributes.Append(xmlDoc.CreateAttribute("boneID"));
             boneTransitionNode.Attributes["boneID"].Value = Bone1.Id.ToString();
             boneTransitionNode.Attributes.Append(xmlDoc.CreateAttribute("totalTicks"));
-            // float.ToString() uses the current culture, so the decimal separator in the file
-            // follows the machine's settings.
-            boneTransitionNode.Attributes["totalTicks"].Value = TotalTicks.ToString();
+            boneTransitionNode.Attributes["totalTicks"].Value = TotalTicks.ToString(CultureInfo.InvariantCulture);
 
             if (_hasSegmentTranstion) _SegmentTranstion.Save(xmlDoc, boneTransitionNode);
             if (_hasRotationTransition) _rotationTransition.Save(xmlDoc, boneTransitionNode);
@@ -188,11 +187,11 @@ namespace Discord.SkeletalAnimation
 
             //create attributes 
             positionTransitionNode.Attributes.Append(xmlDoc.CreateAttribute("first"));
-            // Written as "X,Y" with the same culture-dependent number formatting used for
-            // totalTicks.
-            positionTransitionNode.Attributes["first"].Value = _firstFrame.X.ToString() + "," + _firstFrame.Y.ToString();
+            // Written as "X,Y" with invariant number formatting, so the comma only separates X
+            // from Y.
+            positionTransitionNode.Attributes["first"].Value = _firstFrame.X.ToString(CultureInfo.InvariantCulture) + "," + _firstFrame.Y.ToString(CultureInfo.InvariantCulture);
             positionTransitionNode.Attributes.Append(xmlDoc.CreateAttribute("last"));
-            positionTransitionNode.Attributes["last"].Value = _lastFrame.X.ToString()+ "," + _lastFrame.Y.ToString();
+            positionTransitionNode.Attributes["last"].Value = _lastFrame.X.ToString(CultureInfo.InvariantCulture)+ "," + _lastFrame.Y.ToString(CultureInfo.InvariantCulture);
 
             //end node
             n.AppendChild(positionTransitionNode);
@@ -295,9 +294,9 @@ namespace Discord.SkeletalAnimation
 
             //create attributes 
             rotationTransitionNode.Attributes.Append(xmlDoc.CreateAttribute("first"));
-            rotationTransitionNode.Attributes["first"].Value = _firstFrame.ToString();
+            rotationTransitionNode.Attributes["first"].Value = _firstFrame.ToString(CultureInfo.InvariantCulture);
             rotationTransitionNode.Attributes.Append(xmlDoc.CreateAttribute("last"));
-            rotationTransitionNode.Attributes["last"].Value = _lastFrame.ToString();
+            rotationTransitionNode.Attributes["last"].Value = _lastFrame.ToString(CultureInfo.InvariantCulture);
 
             //end node
             n.AppendChild(rotationTransitionNode);
@@ -379,9 +378,9 @@ namespace Discord.SkeletalAnimation
             //create attributes 
             segmentTransitionNode.Attributes.Append(xmlDoc.CreateAttribute("first"));
             // Reloading these values and scaling them again would apply Scale twice.
-            segmentTransitionNode.Attributes["first"].Value = _firstFrame.ToString();
+            segmentTransitionNode.Attributes["first"].Value = _firstFrame.ToString(CultureInfo.InvariantCulture);
             segmentTransitionNode.Attributes.Append(xmlDoc.CreateAttribute("last"));
-            segmentTransitionNode.Attributes["last"].Value = _lastFrame.ToString();
+            segmentTransitionNode.Attributes["last"].Value = _lastFrame.ToString(CultureInfo.InvariantCulture);
 
             //end node
             n.AppendChild(segmentTransitionNode);

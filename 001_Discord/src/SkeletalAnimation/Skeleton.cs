@@ -33,18 +33,19 @@ namespace Discord.SkeletalAnimation
         private readonly Stack<LinkedListNode<Animation>> _removeList = new Stack<LinkedListNode<Animation>>();
         
         private bool _flip;
+        private bool _resetRootPosition;
         /// <summary>
-        /// Reads and writes the same field as Flip.
+        /// Reads and writes its own field, separate from Flip.
         /// </summary>
         public bool ResetRootPosition
         {
             get
             {
-                return _flip;
+                return _resetRootPosition;
             }
             set
             {
-                _flip = value;
+                _resetRootPosition = value;
             }
         }
 

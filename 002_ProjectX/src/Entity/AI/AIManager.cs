@@ -127,7 +127,7 @@ namespace ProjectX.Entity.AI
         // initilization
         public bool InitializeAI(string levelname,List<SpawnPoint> SpawnPoints)
         {
-            // The Target soldier is null here, and that null is still added to Soldiers.
+            // The Target soldier is null here, and a null target is not added to Soldiers.
             return InitializeAI(levelname, SpawnPoints, null);
         }
         public bool InitializeAI(string levelname, List<SpawnPoint> SpawnPoints, Soldier Target)
@@ -143,7 +143,8 @@ namespace ProjectX.Entity.AI
                
                 WayEdgeTypeLib = new WayEdgeTypeLibrary(this);
 
-                Soldiers.Add(Target);
+                if (Target != null)
+                    Soldiers.Add(Target);
 
                 UsedBotNames = new List<string>();
                 EasyBotNames = new List<string>();

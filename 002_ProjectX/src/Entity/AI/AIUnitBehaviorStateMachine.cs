@@ -46,6 +46,7 @@ namespace ProjectX.Entity.AI
             // The bot starts Defensive with None as the previous state, so a Reloading state that
             // exits straight away has a state to return to.
             CurrentState = Defensive;
+            State = CurrentState.State;
             CurrentState.Enter();
         }
 
@@ -160,8 +161,8 @@ namespace ProjectX.Entity.AI
             {
                 if (AIUnit.AIType == AIType.Aggressive)
                 {
-                    // State is set only in ChangeState. The constructor never sets it, so it keeps
-                    // the enum's default value until the first switch.
+                    // State is set in the constructor and in ChangeState, so it holds the state
+                    // the bot started in or last switched to.
                     switch (State)
                     {
                         case AIState.Defensive:

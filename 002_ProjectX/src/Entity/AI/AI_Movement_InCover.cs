@@ -33,6 +33,7 @@ namespace ProjectX.Entity.AI
 
         public override void Enter()
         {
+            LastHealth = AiUnit.Life;
             if (AiUnit.CurrentEdge == null)
             {
                 // With no edge to hide on, this puts the elapsed time past the limit, so the first

@@ -74,7 +74,7 @@ namespace ProjectX
             // Each draw raises the shared layer depth by 0.01, so later bases sort above earlier
             // ones.
             layer += 0.01f;
-            sb.Draw(texture, Position, null, Color.White, 0, origin, 1, SpriteEffects.None, layer);
+            sb.Draw(texture, Position, null, color, 0, origin, 1, SpriteEffects.None, layer);
         }
     }
 }

@@ -207,7 +207,7 @@ namespace ProjectX.Gameplay
                     PlayerData p = n.Tag as PlayerData;
                     if (p != null)
                     {
-                        if (p.Team == team && p.Soldier.Life > 0 && p.Soldier.StateMachine.CurrentState.State != Gameplay.Soldier.Soldier_State.Dead) cnt++;
+                        if (p.Team == team && p.Soldier != null && p.Soldier.Life > 0 && p.Soldier.StateMachine.CurrentState.State != Gameplay.Soldier.Soldier_State.Dead) cnt++;
                     }
                 }
             }

@@ -1032,7 +1032,7 @@ namespace ProjectX.Gameplay.Soldier
 				// From then on it only animates and skips physics, weapons and input.
 				if (GlobalShare.world.GameWon)
 				{
-					if (StateMachine.CurrentState.State == Soldier_State.Standing)
+					if (StateMachine.CurrentState.State == Soldier_State.Standing || StateMachine.CurrentState.State == Soldier_State.GameOver)
 					{
 						if (!HasPlayedWin)
 						{
@@ -1291,6 +1291,7 @@ namespace ProjectX.Gameplay.Soldier
 			// current one. Otherwise the cached ground data is already correct.
 			if (position != Position)
 			{
+				Position = position;
 				Body.SetPosition(position);
 				Body.SyncPolygons();
 

@@ -253,7 +253,7 @@ namespace ProjectX.Gameplay.Soldier.States
                     {
                         // A slide starts when the speed is above walk speed and the stick is
                         // neutral or points against the motion.
-                        if (Math.Abs(currentVelocity.X) > soldier.Attributes.Speed_Walk &&
+                        if (Math.Abs(soldier.LastVelocity.X) > soldier.Attributes.Speed_Walk &&
                         ((soldier.Input.LeftStick.X <= 0 && soldier.LastVelocity.X > 0) ||
                         (soldier.Input.LeftStick.X >= 0 && soldier.LastVelocity.X < 0)))
                         {

@@ -32,10 +32,10 @@ namespace ProjectX.Graphics
             this.frameCount = frameCount;
             this.framesPerSecond = framesPerSecond;
             this.scale = scale;
-            // Seconds between frame steps, frameCount / framesPerSecond. For example, 8 frames at
-            // 16 fps gives 0.5. A framesPerSecond of 0 gives infinity, so the frame never
+            // Seconds between frame steps, 1 / framesPerSecond. For example, 16 fps gives
+            // 0.0625. A framesPerSecond of 0 gives infinity, so the frame never
             // advances.
-            frameLength = (float) frameCount/framesPerSecond;
+            frameLength = 1f/framesPerSecond;
             // Integer division: a 250 px strip with 4 frames gives 62 px frames, and the spare
             // columns are never shown. A frameCount of 0 throws.
             sourceRectangle = new Rectangle(0, 0, texture.Width/frameCount, texture.Height);

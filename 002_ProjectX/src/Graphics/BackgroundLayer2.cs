@@ -88,7 +88,7 @@ namespace ProjectX.Graphics
                         };
 
                         float hw1 = (float)(frect.Width / 2f);
-                        float hh1 = (float)(frect.Width / 2f);
+                        float hh1 = (float)(frect.Height / 2f);
 
 
                         // Vertex order matches the UV order in MapUVCORDs: 0 and 3 top-left, 1 and
@@ -106,7 +106,7 @@ namespace ProjectX.Graphics
                     {// back scroller pulled back
                         var srect = new Discord.RectangleF(SourceRectangle.X, SourceRectangle.Y, w2, SourceRectangle.Height);
                         float hw2 = (float)(srect.Width / 2f);
-                        float hh2 = (float)(srect.Width / 2f);
+                        float hh2 = (float)(srect.Height / 2f);
                         var dstrect2 = new Vector2(x + width1 - 1.5f, y);
 
                         ModifyVertex(0, -hw2 + dstrect2.X, -hh2 + dstrect2.Y);
@@ -134,8 +134,6 @@ namespace ProjectX.Graphics
                 // Drifting layer moves by Velocity once per call, independent of elapsed.
                 Position += Velocity;
 
-                // This grows halfWidth by 10 on every update and the value is kept between calls.
-                halfWidth += 10f;
                 // Once the quad is fully past one world edge it is placed just beyond the opposite
                 // edge, so it re-enters from that side.
                 if ((Position.X + halfWidth) < worldBounds.Left)

@@ -150,7 +150,7 @@ namespace ProjectX.Graphics.Debris
         }
 
         /// <summary>
-        /// Ground collision callback. Shells play the fall sound on every hit, and the method
+        /// Ground collision callback. Shells play the fall sound once per landing, and the method
         /// always returns true.
         /// </summary>
         private bool GroundHit(Polygon p)
@@ -159,6 +159,7 @@ namespace ProjectX.Graphics.Debris
             {
                 bool alreadyFlew = !_body.wasColiding && _body.elapsedAudio > 0.1f;
                 
+                if (alreadyFlew)
                     GlobalShare.AudioEngine.PlayCue(SoundEffects.Shell_Fall, this);
 
                 maxrate = 5;

@@ -117,13 +117,13 @@ namespace ProjectX
             {
                 // Edge detection against the previous frame makes one key press move exactly one
                 // row.
-                if (GlobalShare.InputState.CurrentKeyboardState.IsKeyDown(Keys.Up) && !GlobalShare.InputState.LastKeyboardState.IsKeyDown(Keys.Up))
+                if (PacketData.Count > 0 && GlobalShare.InputState.CurrentKeyboardState.IsKeyDown(Keys.Up) && !GlobalShare.InputState.LastKeyboardState.IsKeyDown(Keys.Up))
                 {
                     CurrentIndex--;
                     if (CurrentIndex < 0) CurrentIndex = 0;
                     Selected = PacketData[CurrentIndex];
                 }
-                if (GlobalShare.InputState.CurrentKeyboardState.IsKeyDown(Keys.Down) && !GlobalShare.InputState.LastKeyboardState.IsKeyDown(Keys.Down))
+                if (PacketData.Count > 0 && GlobalShare.InputState.CurrentKeyboardState.IsKeyDown(Keys.Down) && !GlobalShare.InputState.LastKeyboardState.IsKeyDown(Keys.Down))
                 {
                     CurrentIndex++;
                     if (CurrentIndex > PacketData.Count - 1) CurrentIndex = PacketData.Count - 1;

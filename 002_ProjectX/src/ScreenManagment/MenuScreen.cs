@@ -95,7 +95,7 @@ namespace ProjectX.ScreenManagment
             if (indexMouseOver > -1 && GlobalShare.Game.IsActive)
             {
                 mouseOverSelection = true;
-                if (indexMouseOver != selectedEntry)
+                if (indexMouseOver != selectedEntry && !Locked)
                 {
                     // The mouse changes the selection only after it has moved since the last
                     // keyboard or gamepad step. A cursor left resting on an entry does not pull

@@ -109,6 +109,7 @@ namespace ProjectX.Tests.Game
             g.Until(() => g.Top is GameMenuScreen && g.Top.ScreenState == ScreenState.Active);
             g.Choose(0);
             g.Until(() => g.Top is GameplayScreen);
+            Assert.True(GlobalShare.StatScreen.ShowBar);
             RulesEngine.RedScore = 1;
             RulesEngine.GreenScore = 0;
             world.TotalElapsedTime = world.MaxTime + 1;

@@ -115,6 +115,7 @@ namespace ProjectX.ScreenManagment.Screens
                     GlobalShare.StatScreen._basePosition.X = 0;
 
                     isExiting = false;
+                    return;
                 }
             }
             else if (coveredByOtherScreen)

@@ -119,6 +119,8 @@ namespace ProjectX.ScreenManagment.Screens
                 {
                     ExitScreen();
                 }
+                // End the network session
+                EndNetworkSession();
                 base.Update(gameTime, otherScreenHasFocus, coveredByOtherScreen);
                 return;
             }

@@ -86,7 +86,7 @@ namespace ProjectX.ScreenManagment.Screens
                     Selected = Options.Count - 1;
 
                 if (DisabledIndices.Contains(Selected))
-                    GetNextAvailableSelection();
+                    GetPreviousAvailableSelection();
 
                 GlobalShare.AudioEngine.PlayCue(SoundEffects.Menu_Move);
             }
@@ -112,18 +112,30 @@ namespace ProjectX.ScreenManagment.Screens
 
         /// <summary>
         /// Steps forward with wraparound until Selected is not in DisabledIndices. It is used after
-        /// both up and down moves.
+        /// down moves.
         /// </summary>
         public void GetNextAvailableSelection()
         {
             bool foundMatch = false;
-            while (!foundMatch)
+            int steps = 0;
+            while (!foundMatch && steps < Options.Count)
             {
+                steps++;
                 Selected++;
                 if (Selected > Options.Count - 1)
                     Selected = 0;
 
                 foundMatch = !DisabledIndices.Contains(Selected);
+            }
+        }
+
+        private void GetPreviousAvailableSelection()
+        {
+            for (int steps = 0; steps < Options.Count && DisabledIndices.Contains(Selected); steps++)
+            {
+                Selected--;
+                if (Selected < 0)
+                    Selected = Options.Count - 1;
             }
         }
 

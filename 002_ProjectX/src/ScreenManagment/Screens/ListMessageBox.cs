@@ -69,8 +69,12 @@ namespace ProjectX.ScreenManagment.Screens
                 if (Selected < 0)
                     Selected = Options.Count - 1;
 
-                if (DisabledIndices.Contains(Selected))
-                    GetNextAvailableSelection();
+                for (int steps = 0; steps < Options.Count && DisabledIndices.Contains(Selected); steps++)
+                {
+                    Selected--;
+                    if (Selected < 0)
+                        Selected = Options.Count - 1;
+                }
 
                 GlobalShare.AudioEngine.PlayCue(SoundEffects.Menu_Move);
             }
@@ -98,13 +102,15 @@ namespace ProjectX.ScreenManagment.Screens
 
         /// <summary>
         /// Steps forward with wraparound until Selected is not in DisabledIndices. It is used after
-        /// both up and down moves.
+        /// down moves.
         /// </summary>
         public void GetNextAvailableSelection()
         {
             bool foundMatch = false;
-            while (!foundMatch)
+            int steps = 0;
+            while (!foundMatch && steps < Options.Count)
             {
+                steps++;
                 Selected++;
                 if (Selected > Options.Count - 1)
                     Selected = 0;

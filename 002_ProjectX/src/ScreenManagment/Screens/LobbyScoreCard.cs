@@ -56,7 +56,7 @@ namespace ProjectX.ScreenManagment.Screens
             set
             {
                 // Repeating the current state returns early so an ongoing fade is not restarted.
-                if (visible == value)
+                if (value == (visible && !hide))
                     return;
 
                 // Hiding leaves visible true. Draw keeps fading and only clears visible once alpha
@@ -370,7 +370,7 @@ namespace ProjectX.ScreenManagment.Screens
             origin = new Vector2(sizeRow1.X, sizeRow1.Y / 2);
             color = new Color(242, 242, 242, (int)(255 * alpha));
             stringScale = new Vector2(0.9375f, 0.9166667f);
-            vpos = new Vector2(586.0f, 467.0f);
+            vpos = new Vector2(586.0f, 449.0f);
             spriteBatch.DrawString(_tre23, stringBulder, vpos + _basePosition, color, 0, origin, stringScale, SpriteEffects.None, 0);
 
             stringBulder.Clear();

@@ -162,7 +162,16 @@ namespace ProjectX.ScreenManagment.Screens
                         networkSession.Dispose();
                     networkSession = null;
                 }
-                networkSession = NetworkSession.JoinInvited(1);
+                try
+                {
+                    networkSession = NetworkSession.JoinInvited(1);
+                }
+                catch (NetworkException)
+                {
+                }
+                catch (GamerPrivilegeException)
+                {
+                }
                 // Property 4 holds the game version. A failed join or a version mismatch rebuilds
                 // the background and the main menu instead of opening a lobby.
                 if (networkSession == null || (networkSession.Host.Session.SessionProperties[4] != Settings.version))
@@ -396,9 +405,10 @@ namespace ProjectX.ScreenManagment.Screens
         /// </summary>
         protected override void OnSelectEntry(int entryIndex)
         {
-            // Shifts the index up by one before the switch, so the first visible entry runs case 1
-            // and the fifth entry, Exit, runs case 5.
-            entryIndex++;
+            // Shifts the index up by one before the switch, except for Play Online, so Play runs
+            // case 1 and the fifth entry, Exit, runs case 5.
+            if (entryIndex > 0 || MenuEntries[0] != sPlayOnline)
+                entryIndex++;
 
             //If I'm signedIn Handle Entries
             if (state == MainMenuState.SignedInLive || state == MainMenuState.SignedInLocal)
@@ -731,7 +741,7 @@ namespace ProjectX.ScreenManagment.Screens
 
         /// <summary>
         /// Orders by session property 6 ascending and breaks ties by average round-trip time,
-        /// lowest first. If either side lacks property 6 the result is -1.
+        /// lowest first. Sessions lacking property 6 sort after those that have it.
         /// </summary>
         int SortSession(AvailableNetworkSession a, AvailableNetworkSession b)
         {
@@ -748,7 +758,7 @@ namespace ProjectX.ScreenManagment.Screens
                 return r2.CompareTo(b.SessionProperties[6]);
             }
 
-            return -1;
+            return (a.SessionProperties[6] == null ? 1 : 0) - (b.SessionProperties[6] == null ? 1 : 0);
         }
 
 
@@ -818,6 +828,7 @@ namespace ProjectX.ScreenManagment.Screens
 
         void SessionCreated(object sender, OperationCompletedEventArgs e)
         {
+            networkSession = null;
             try
             {
                 networkSession = NetworkSession.EndCreate(e.AsyncResult);

@@ -2064,7 +2064,7 @@ namespace ProjectX
 				{
 					data.ReadyToSpawn = true;
 
-					uint pos = PacketReader.ReadUInt16();
+					uint pos = PacketReader.ReadUInt32();
 					HalfVector2 h2 = new HalfVector2();
 					h2.PackedValue = pos;
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Discord.Particles;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -699,8 +700,8 @@ namespace Discord.SkeletalAnimation
         }
 
         /// <summary>
-        /// Children are written before this bone's own attributes. Values use the current culture's
-        /// ToString, so the decimal separator depends on the machine.
+        /// Children are written before this bone's own attributes. Numbers are written with
+        /// InvariantCulture, as the loader reads them.
         /// </summary>
         public static XmlNode Save(Bone bone, XmlDocument xmlDoc, XmlNode node)
         {
@@ -718,10 +719,10 @@ namespace Discord.SkeletalAnimation
             boneNode.Attributes["pos"].Value = Utility.Vector2String(bone.Position);
 
             boneNode.Attributes.Append(xmlDoc.CreateAttribute("rotOffset"));
-            boneNode.Attributes["rotOffset"].Value = bone.RotationOffset.ToString();
+            boneNode.Attributes["rotOffset"].Value = bone.RotationOffset.ToString(CultureInfo.InvariantCulture);
 
             boneNode.Attributes.Append(xmlDoc.CreateAttribute("rot"));
-            boneNode.Attributes["rot"].Value = bone.DefaultRotation.ToString();
+            boneNode.Attributes["rot"].Value = bone.DefaultRotation.ToString(CultureInfo.InvariantCulture);
 
             boneNode.Attributes.Append(xmlDoc.CreateAttribute("rec"));
             boneNode.Attributes["rec"].Value = Utility.Rectangle2String(bone.Rectangle);
@@ -730,10 +731,10 @@ namespace Discord.SkeletalAnimation
             boneNode.Attributes["Origin"].Value = Utility.Vector2String(bone._textureOrigin);
 
             boneNode.Attributes.Append(xmlDoc.CreateAttribute("SegmentLength"));
-            boneNode.Attributes["SegmentLength"].Value = bone._segmentLength.ToString();
+            boneNode.Attributes["SegmentLength"].Value = bone._segmentLength.ToString(CultureInfo.InvariantCulture);
 
             boneNode.Attributes.Append(xmlDoc.CreateAttribute("LayerDepth"));
-            boneNode.Attributes["LayerDepth"].Value = bone._layerDepth.ToString();
+            boneNode.Attributes["LayerDepth"].Value = bone._layerDepth.ToString(CultureInfo.InvariantCulture);
 
             boneNode.Attributes.Append(xmlDoc.CreateAttribute("Locked"));
             boneNode.Attributes["Locked"].Value = bone._locked.ToString();

@@ -15,29 +15,24 @@ namespace Microsoft.Xna.Framework.Net
 		/// </summary>
 		public unsafe void RemoveFromSession()
 		{
-			bool flag = this.gamers.Count == 0;
-			if (!flag)
+			if (this.gamers.Count != 0)
 			{
 				NetworkGamer networkGamer = this.gamers[0];
-				bool hasLeftSession = networkGamer.HasLeftSession;
-				if (!hasLeftSession)
+				if (!networkGamer.HasLeftSession)
 				{
-					bool isLocal = networkGamer.IsLocal;
-					if (!isLocal)
+					if (!networkGamer.IsLocal)
 					{
-						bool isHost = networkGamer.Session.IsHost;
-						if (isHost)
+						if (networkGamer.Session.IsHost)
 						{
 							UserPacketBuffer packetBuffer = networkGamer.Session.PacketBuffer;
 							lock (packetBuffer)
 							{
 								// Reserve room for two 4-byte ints, a command code and the gamer
 								// index, before writing through the raw pointer.
-								int num = packetBuffer.CurrentSize + 4 + 4;
-								bool flag3 = num > packetBuffer.TotalSize;
-								if (flag3)
+								int requiredSize = packetBuffer.CurrentSize + 4 + 4;
+								if (requiredSize > packetBuffer.TotalSize)
 								{
-									packetBuffer.Grow(num);
+									packetBuffer.Grow(requiredSize);
 								}
 								byte* ptr = (byte*)(void*)packetBuffer.Data.MappedPointer;
 								*(int*)(ptr + packetBuffer.CurrentSize) = 7;

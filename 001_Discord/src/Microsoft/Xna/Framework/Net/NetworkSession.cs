@@ -52,7 +52,7 @@ namespace Microsoft.Xna.Framework.Net
 
 		private NetworkSimulator networkSimulator = new NetworkSimulator();
 
-		private UserPacketBuffer packetBuffer = new UserPacketBuffer(16384, true);
+		private UserPacketBuffer packetBuffer = new UserPacketBuffer(initialPacketBufferSize, true);
 
 		private static InviteAcceptedEventArgs pendingInviteAccepted;
 
@@ -139,8 +139,7 @@ namespace Microsoft.Xna.Framework.Net
 				{
 					// A null handler still goes through Delegate.Combine, which leaves the list
 					// unchanged, but nothing is invoked for it.
-					bool flag = value != null;
-					if (flag)
+					if (value != null)
 					{
 						value(this, new GamerJoinedEventArgs(networkGamer));
 					}
@@ -166,12 +165,12 @@ namespace Microsoft.Xna.Framework.Net
 
 		public static IAsyncResult BeginCreate(NetworkSessionType sessionType, IEnumerable<SignedInGamer> localGamers, int maxGamers, int privateGamerSlots, NetworkSessionProperties sessionProperties, AsyncCallback callback, object asyncState)
 		{
-			int num;
+			int hostGamer;
 			int userMask;
-			NetworkSession.GetLocalGamers(localGamers, out num, out userMask);
+			NetworkSession.GetLocalGamers(localGamers, out hostGamer, out userMask);
 			// When gamers are listed explicitly, the local gamer limit is always 4, not taken from
 			// the caller.
-			return NetworkSession.BeginCreate(sessionType, num, userMask, 4, maxGamers, privateGamerSlots, sessionProperties, callback, asyncState);
+			return NetworkSession.BeginCreate(sessionType, hostGamer, userMask, 4, maxGamers, privateGamerSlots, sessionProperties, callback, asyncState);
 		}
 
 		public static IAsyncResult BeginCreate(NetworkSessionType sessionType, int maxLocalGamers, int maxGamers, int privateGamerSlots, NetworkSessionProperties sessionProperties, AsyncCallback callback, object asyncState)
@@ -190,10 +189,10 @@ namespace Microsoft.Xna.Framework.Net
 
 		public static IAsyncResult BeginFind(NetworkSessionType sessionType, IEnumerable<SignedInGamer> localGamers, NetworkSessionProperties searchProperties, AsyncCallback callback, object asyncState)
 		{
-			int num;
+			int hostGamer;
 			int userMask;
-			NetworkSession.GetLocalGamers(localGamers, out num, out userMask);
-			return NetworkSession.BeginFind(sessionType, num, userMask, 4, searchProperties, callback, asyncState);
+			NetworkSession.GetLocalGamers(localGamers, out hostGamer, out userMask);
+			return NetworkSession.BeginFind(sessionType, hostGamer, userMask, 4, searchProperties, callback, asyncState);
 		}
 
 		public static IAsyncResult BeginFind(NetworkSessionType sessionType, int maxLocalGamers, NetworkSessionProperties searchProperties, AsyncCallback callback, object asyncState)
@@ -216,9 +215,9 @@ namespace Microsoft.Xna.Framework.Net
 
 		public static IAsyncResult BeginJoinInvited(IEnumerable<SignedInGamer> localGamers, AsyncCallback callback, object asyncState)
 		{
-			int num;
+			int hostGamer;
 			int userMask;
-			NetworkSession.GetLocalGamers(localGamers, out num, out userMask);
+			NetworkSession.GetLocalGamers(localGamers, out hostGamer, out userMask);
 			return NetworkSession.BeginJoinInvited(userMask, 4, callback, asyncState);
 		}
 
@@ -318,8 +317,7 @@ namespace Microsoft.Xna.Framework.Net
 			for (int i = 0; i < count; i++)
 			{
 				NetworkGamer networkGamer = this.allGamers[i];
-				bool flag = networkGamer.Id == gamerId;
-				if (flag)
+				if (networkGamer.Id == gamerId)
 				{
 					return networkGamer;
 				}
@@ -337,33 +335,28 @@ namespace Microsoft.Xna.Framework.Net
 		{
 			hostGamer = -1;
 			userMask = 0;
-			bool flag = localGamers == null;
-			if (flag)
+			if (localGamers == null)
 			{
 				throw new ArgumentNullException("localGamers");
 			}
 			foreach (SignedInGamer signedInGamer in localGamers)
 			{
-				bool flag2 = signedInGamer == null;
-				if (flag2)
+				if (signedInGamer == null)
 				{
 					throw new Exception();
 				}
-				bool isDisposed = signedInGamer.IsDisposed;
-				if (isDisposed)
+				if (signedInGamer.IsDisposed)
 				{
 					throw new Exception();
 				}
 				int playerIndex = (int)signedInGamer.PlayerIndex;
-				bool flag3 = hostGamer < 0;
-				if (flag3)
+				if (hostGamer < 0)
 				{
 					hostGamer = playerIndex;
 				}
 				userMask |= 1 << playerIndex;
 			}
-			bool flag4 = hostGamer < 0;
-			if (flag4)
+			if (hostGamer < 0)
 			{
 				throw new Exception();
 			}
@@ -389,17 +382,11 @@ namespace Microsoft.Xna.Framework.Net
 		/// </summary>
 		private static int MinSupportedGamers(NetworkSessionType sessionType)
 		{
-			bool flag = sessionType == NetworkSessionType.Local;
-			int result;
-			if (flag)
+			if (sessionType == NetworkSessionType.Local)
 			{
-				result = 1;
+				return 1;
 			}
-			else
-			{
-				result = 2;
-			}
-			return result;
+			return 2;
 		}
 
 		/// <summary>
@@ -482,39 +469,33 @@ namespace Microsoft.Xna.Framework.Net
 		/// </summary>
 		private unsafe void sessionProperties_PropertyChanging(int propertyIndex, int? newValue)
 		{
-			bool flag = this.kernelHandle == 0u;
-			if (flag)
+			if (this.kernelHandle == 0u)
 			{
 				throw new Exception();
 			}
-			bool flag2 = !this.isHost;
-			if (flag2)
+			if (!this.isHost)
 			{
 				throw new Exception();
 			}
-			int? num = newValue;
-			int? num2 = this.sessionProperties[propertyIndex];
+			int? currentValue = this.sessionProperties[propertyIndex];
 			// Comparing HasValue as well means null and 0 count as different values.
-			bool flag3 = !(num.GetValueOrDefault() == num2.GetValueOrDefault() & num.HasValue == num2.HasValue);
-			if (flag3)
+			if (!(newValue.GetValueOrDefault() == currentValue.GetValueOrDefault() & newValue.HasValue == currentValue.HasValue))
 			{
-				int num3 = (newValue != null) ? 3 : 2;
+				int fieldCount = (newValue != null) ? 3 : 2;
 				UserPacketBuffer userPacketBuffer = this.packetBuffer;
 				lock (userPacketBuffer)
 				{
-					int num4 = userPacketBuffer.CurrentSize + 4 + 4 * num3;
-					bool flag5 = num4 > userPacketBuffer.TotalSize;
-					if (flag5)
+					int requiredSize = userPacketBuffer.CurrentSize + 4 + 4 * fieldCount;
+					if (requiredSize > userPacketBuffer.TotalSize)
 					{
-						userPacketBuffer.Grow(num4);
+						userPacketBuffer.Grow(requiredSize);
 					}
 					byte* ptr = (byte*)(void*)userPacketBuffer.Data.MappedPointer;
 					*(int*)(ptr + userPacketBuffer.CurrentSize) = 11;
 					userPacketBuffer.CurrentSize += 4;
 					*(int*)(ptr + userPacketBuffer.CurrentSize) = propertyIndex;
 					userPacketBuffer.CurrentSize += 4;
-					bool flag6 = newValue != null;
-					if (flag6)
+					if (newValue != null)
 					{
 						*(int*)(ptr + userPacketBuffer.CurrentSize) = 1;
 						userPacketBuffer.CurrentSize += 4;
@@ -536,24 +517,21 @@ namespace Microsoft.Xna.Framework.Net
 		/// </summary>
 		private unsafe void SetGamerSlots(int newMaxGamers, int newPrivateGamerSlots)
 		{
-			bool flag = this.kernelHandle == 0u;
-			if (flag)
+			if (this.kernelHandle == 0u)
 			{
 				throw new Exception();
 			}
-			bool flag2 = !this.isHost;
-			if (flag2)
+			if (!this.isHost)
 			{
 				throw new Exception();
 			}
 			UserPacketBuffer userPacketBuffer = this.packetBuffer;
 			lock (userPacketBuffer)
 			{
-				int num = userPacketBuffer.CurrentSize + 4 + 8;
-				bool flag4 = num > userPacketBuffer.TotalSize;
-				if (flag4)
+				int requiredSize = userPacketBuffer.CurrentSize + 4 + 8;
+				if (requiredSize > userPacketBuffer.TotalSize)
 				{
-					userPacketBuffer.Grow(num);
+					userPacketBuffer.Grow(requiredSize);
 				}
 				byte* ptr = (byte*)(void*)userPacketBuffer.Data.MappedPointer;
 				*(int*)(ptr + userPacketBuffer.CurrentSize) = 8;
@@ -591,11 +569,11 @@ namespace Microsoft.Xna.Framework.Net
 				case SessionInputCommand.EndGame:
 					this.sessionState = NetworkSessionState.Lobby;
 					{
-						for (int num = 0; num < this.localGamers.Count; num++)
+						for (int i = 0; i < this.localGamers.Count; i++)
 						{
 							// Ready flags are cleared before GameEnded fires, so handlers see them
 							// already reset.
-							this.allGamers[num].IsReady = false;
+							this.allGamers[i].IsReady = false;
 						}
 						this.GameEnded?.Invoke(this, new GameEndedEventArgs());
 						break;
@@ -615,8 +593,7 @@ namespace Microsoft.Xna.Framework.Net
 			}
 			set
 			{
-				bool flag = value != this.allowHostMigration;
-				if (flag)
+				if (value != this.allowHostMigration)
 				{
 					// The command is sent before the field changes. Setting the current value
 					// sends nothing.
@@ -634,13 +611,11 @@ namespace Microsoft.Xna.Framework.Net
 			}
 			set
 			{
-				bool flag = value != this.allowJoinInProgress;
-				if (flag)
+				if (value != this.allowJoinInProgress)
 				{
 					// Ranked sessions refuse a change. Assigning the value already held does not
 					// throw, because this check sits inside the change test.
-					bool flag2 = this.sessionType == NetworkSessionType.Ranked;
-					if (flag2)
+					if (this.sessionType == NetworkSessionType.Ranked)
 					{
 						throw new Exception();
 					}
@@ -676,8 +651,7 @@ namespace Microsoft.Xna.Framework.Net
 					for (int i = 0; i < count; i++)
 					{
 						NetworkGamer networkGamer = this.allGamers[i];
-						bool flag = !networkGamer.IsReady;
-						if (flag)
+						if (!networkGamer.IsReady)
 						{
 							return false;
 						}
@@ -700,16 +674,14 @@ namespace Microsoft.Xna.Framework.Net
 			}
 			set
 			{
-				bool flag = value != this.maxGamers;
-				if (flag)
+				if (value != this.maxGamers)
 				{
-					int num;
-					int num2;
-					this.CountFullGamerSlots(out num, out num2);
+					int fullPublicSlots;
+					int fullPrivateSlots;
+					this.CountFullGamerSlots(out fullPublicSlots, out fullPrivateSlots);
 					// With one full public slot and 2 private slots, the new value must be from 3
 					// up to 31. A local session's floor is 1, and other types need 2.
-					bool flag2 = value < NetworkSession.MinSupportedGamers(this.sessionType) || value > 31 || value < num + this.privateGamerSlots;
-					if (flag2)
+					if (value < NetworkSession.MinSupportedGamers(this.sessionType) || value > NetworkSession.MaxSupportedGamers || value < fullPublicSlots + this.privateGamerSlots)
 					{
 						throw new ArgumentOutOfRangeException("value");
 					}
@@ -732,16 +704,14 @@ namespace Microsoft.Xna.Framework.Net
 			}
 			set
 			{
-				bool flag = value != this.privateGamerSlots;
-				if (flag)
+				if (value != this.privateGamerSlots)
 				{
-					int num;
-					int num2;
-					this.CountFullGamerSlots(out num, out num2);
+					int fullPublicSlots;
+					int fullPrivateSlots;
+					this.CountFullGamerSlots(out fullPublicSlots, out fullPrivateSlots);
 					// With one full public slot, one full private slot and maxGamers 4, the
 					// allowed range is 1 to 3.
-					bool flag2 = value < num2 || value > this.maxGamers - num;
-					if (flag2)
+					if (value < fullPrivateSlots || value > this.maxGamers - fullPublicSlots)
 					{
 						throw new ArgumentOutOfRangeException("value");
 					}

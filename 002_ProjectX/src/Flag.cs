@@ -237,11 +237,11 @@ namespace ProjectX
 			switch(packetType)
 			{
 				case FlagPacketTypes.Pickup:
-					int gamerIndex = (int)reader.ReadByte();
+					int gamerIndex = reader.ReadByte();
 					Pickup(gamerIndex, true);
 					break;
 				case FlagPacketTypes.Drop:
-					int gamerindex = (int)reader.ReadByte();
+					int gamerindex = reader.ReadByte();
 					HalfVector2 hv = new HalfVector2();
 					hv.PackedValue = reader.ReadUInt32();
 					// Half precision limits the dropped position's accuracy. At coordinates of
@@ -249,11 +249,11 @@ namespace ProjectX
 					Drop(gamerindex, hv.ToVector2(), true);
 					break;
 				case FlagPacketTypes.Return:
-					int gindex = (int)reader.ReadByte();
+					int gindex = reader.ReadByte();
 					Return(gindex, true);
 					break;
 				case FlagPacketTypes.Score:
-					int index = (int)reader.ReadByte();
+					int index = reader.ReadByte();
 					Score(index);
 					break;
 			}
@@ -270,11 +270,11 @@ namespace ProjectX
 			switch(packetType)
 			{
 				case FlagPacketTypes.Pickup:
-					int gamerIndex = (int)binaryReader.ReadByte();
+					int gamerIndex = binaryReader.ReadByte();
 					Pickup(gamerIndex, false);
 					break;
 				case FlagPacketTypes.Drop:
-					int gamerindex = (int)binaryReader.ReadByte();
+					int gamerindex = binaryReader.ReadByte();
 					HalfVector2 hv = new HalfVector2();
 					hv.PackedValue = binaryReader.ReadUInt32();
 					Drop(gamerindex, hv.ToVector2(), false);

@@ -33,8 +33,8 @@ namespace ProjectX
 
             color = Team == Team.Red ? ColorScheme.RedTeamColor : ColorScheme.GreenTeamColor;
 
-            // Integer division before the cast, so an odd width like 63 gives origin 31, not 31.5.
-            origin = new Vector2((float)(texture.Width / 2), (float)(texture.Height / 2));
+            // Integer division, so an odd width like 63 gives origin 31, not 31.5.
+            origin = new Vector2(texture.Width / 2, texture.Height / 2);
 
             // Registered for drawing before the body exists, so a throw below leaves it in the
             // layer list.

@@ -42,7 +42,7 @@ namespace ProjectX
             {
                 // Building the Color from R, G and B alone resets alpha to 255 before the
                 // multiply, so the input's own alpha is discarded.
-                Color c2 = new Color((int)c.R, (int)c.G, (int)c.B) * Alpha;
+                Color c2 = new Color(c.R, c.G, c.B) * Alpha;
                 return c2;
             }
             else
@@ -60,7 +60,7 @@ namespace ProjectX
             if (GlobalShare.GraphicsDevice.BlendState == BlendState.AlphaBlend)
             {
                 // Byte alpha is mapped to 0..1 first, so 128 scales the colour by about .5.
-                Color c2 = new Color((int)c.R, (int)c.G, (int)c.B) * ((float)Alpha / 255);
+                Color c2 = new Color(c.R, c.G, c.B) * ((float)Alpha / 255);
                 return c2;
             }
             else
@@ -75,7 +75,7 @@ namespace ProjectX
                 return new Color(0, 0, 0, 0);
             if (GlobalShare.GraphicsDevice.BlendState == BlendState.AlphaBlend)
             {
-                Color c2 = new Color((int)c.R, (int)c.G, (int)c.B) * ((float)Alpha / (float)255);
+                Color c2 = new Color(c.R, c.G, c.B) * ((float)Alpha / 255);
                 return c2;
             }
             else

@@ -276,8 +276,8 @@ namespace ProjectX
             // Team, party and rank each travel as a single byte, so values above 255 are truncated
             // by Serialize.
             Team = (Team)packetReader.ReadByte();
-            MyParty = (int)packetReader.ReadByte();
-            Rank = (int)packetReader.ReadByte();
+            MyParty = packetReader.ReadByte();
+            Rank = packetReader.ReadByte();
         }
 
         public void Serialize(PacketWriter packetWriter)

@@ -233,16 +233,16 @@ namespace ProjectX
             if (GlobalShare.UserFullscreen)
             {
 
-                float xScale = (float)GlobalShare.DesktopResolution.X / (float)GlobalShare.NativeResolution.X;
-                float yScale = (float)GlobalShare.DesktopResolution.Y / (float)GlobalShare.NativeResolution.Y;
+                float xScale = GlobalShare.DesktopResolution.X / (float)GlobalShare.NativeResolution.X;
+                float yScale = GlobalShare.DesktopResolution.Y / (float)GlobalShare.NativeResolution.Y;
 
                 // The smaller axis scale keeps the aspect ratio without cropping. For example, at
                 // 1920x1200 the scales are 1.5 and 1.667, so 1.5 is used and the output is
                 // 1920x1080.
                 float totalScale = (xScale < yScale ? xScale : yScale);
 
-                finalW = (int)((float)GlobalShare.NativeResolution.X * totalScale);
-                finalH = (int)((float)GlobalShare.NativeResolution.Y * totalScale);
+                finalW = (int)(GlobalShare.NativeResolution.X * totalScale);
+                finalH = (int)(GlobalShare.NativeResolution.Y * totalScale);
 
 
                 // Centres the scaled image: in that example (1200-1080)/2 leaves a 60 px black bar

@@ -801,7 +801,7 @@ namespace ProjectX
                         oneMinWarning = true;
                         PacketWriter.Write((byte)PacketTypes.WorldTime);
                         HalfSingle time = new HalfSingle(TotalElapsedTime);
-                        PacketWriter.Write((ushort)time.PackedValue);
+                        PacketWriter.Write(time.PackedValue);
                         NetworkSession.LocalGamers[0].SendData(PacketWriter, SendDataOptions.ReliableInOrder);
                     }
                 }
@@ -1133,7 +1133,7 @@ namespace ProjectX
                     data.Soldier.Active)
                 {
                     data.Soldier.Life = PacketReader.ReadByte();
-                    data.Soldier.Score = (int)PacketReader.ReadSByte();
+                    data.Soldier.Score = PacketReader.ReadSByte();
                     data.Soldier.WeaponManager.ReadPacket(PacketReader);
                 }
                 else
@@ -1458,7 +1458,7 @@ namespace ProjectX
                                         if (gamerx.Id == gamer)
                                         {
                                             PlayerData data2 = gamerx.Tag as PlayerData;
-											data2.MyParty = (int)party;
+											data2.MyParty = party;
 											break;
                                         }
                                     }
@@ -1614,7 +1614,7 @@ namespace ProjectX
 
                                     for (int i = 0; i < NetworkSession.AllGamers.Count; i++)
                                     {
-                                        PlayerData dataSoldier = NetworkSession.AllGamers[(int)i].Tag as PlayerData;
+                                        PlayerData dataSoldier = NetworkSession.AllGamers[i].Tag as PlayerData;
                                         if (dataSoldier != null && dataSoldier.Soldier != null)
                                         {
                                             if (dataSoldier.Team == winTeam)
@@ -1702,7 +1702,7 @@ namespace ProjectX
 							{
 								PacketWriter.Write((byte)PacketTypes.WorldTime);
 								HalfSingle time = new HalfSingle(TotalElapsedTime);
-								PacketWriter.Write((ushort)time.PackedValue);
+								PacketWriter.Write(time.PackedValue);
 								NetworkSession.LocalGamers[0].SendData(PacketWriter, SendDataOptions.ReliableInOrder, sender);
 							}
 							break;
@@ -1725,8 +1725,8 @@ namespace ProjectX
 									}
 									if (this.GameType == GameType.TeamDeathmatch || this.GameType == GameType.CaptureTheFlag)
 									{
-										RulesEngine.GreenScore = (int)PacketReader.ReadByte() - 100;
-										RulesEngine.RedScore = (int)PacketReader.ReadByte() - 100;
+										RulesEngine.GreenScore = PacketReader.ReadByte() - 100;
+										RulesEngine.RedScore = PacketReader.ReadByte() - 100;
 									}
 
 
@@ -1747,7 +1747,7 @@ namespace ProjectX
 												PlayerData data = gamer.Tag as PlayerData;
 												int score = PacketReader.ReadByte();
 												data.Soldier.Score = score - 100;
-												data.Soldier.Deaths = (int)PacketReader.ReadByte();
+												data.Soldier.Deaths = PacketReader.ReadByte();
 												data.Team = (Team)PacketReader.ReadByte();
 												data.MyParty = PacketReader.ReadByte();
 											}
@@ -1960,7 +1960,7 @@ namespace ProjectX
 		}
 		void SendSpawnMessage()
 		{
-			int b = (int)PacketReader.ReadByte();
+			int b = PacketReader.ReadByte();
 			int data = (byte)Discord.Utility.ReadIntFromBitfield(ref b, 4);
 
 			int index = Discord.Utility.ReadIntFromBitfield(ref b, 4);
@@ -1970,7 +1970,7 @@ namespace ProjectX
 
 			PacketWriter.Write((byte)World.PacketTypes.Spawn);
 			Discord.Utility.AddToBitfield(ref b, 4, index);
-			Discord.Utility.AddToBitfield(ref b, 4, (int)data);
+			Discord.Utility.AddToBitfield(ref b, 4, data);
 
 			PacketWriter.Write((byte)b);
 
@@ -2050,7 +2050,7 @@ namespace ProjectX
 		}
 		void SpawnSoldierPosition()
 		{
-			int bfield = (int)PacketReader.ReadByte();
+			int bfield = PacketReader.ReadByte();
 
 			int type = Discord.Utility.ReadIntFromBitfield(ref bfield, 4);
 			int index = Discord.Utility.ReadIntFromBitfield(ref bfield, 4);
@@ -2093,7 +2093,7 @@ namespace ProjectX
         {
 			try
 			{
-				int b = (int)PacketReader.ReadByte();
+				int b = PacketReader.ReadByte();
 				int data = (byte)Discord.Utility.ReadIntFromBitfield(ref b, 4);
 
 				int index = Discord.Utility.ReadIntFromBitfield(ref b, 4);
@@ -2215,7 +2215,7 @@ namespace ProjectX
                         }
                         data.CurrentSmoothing = 1.0f;
 						  
-					    data.simulationState.Aim = Discord.Utility.RadiansToVector2(((int)PacketReader.ReadByte() * 6.2831855f) / 256f);                           
+					    data.simulationState.Aim = Discord.Utility.RadiansToVector2((PacketReader.ReadByte() * 6.2831855f) / 256f);                           
 				    }
                 }
             }
@@ -2226,8 +2226,8 @@ namespace ProjectX
 			//change view with paralax by position offset
 			float position = Camera.Position.X * value;
 
-			_terrainEffect.View = Matrix.CreateLookAt(new Vector3(position, (float)Camera.Position.Y, -100),
-						new Vector3(position, (float)Camera.Position.Y, -1), Vector3.Up)
+			_terrainEffect.View = Matrix.CreateLookAt(new Vector3(position, Camera.Position.Y, -100),
+						new Vector3(position, Camera.Position.Y, -1), Vector3.Up)
 						* Matrix.CreateScale(Camera.Zoom);
 		}
 		private void ResetViewMatrix()
@@ -2549,7 +2549,7 @@ namespace ProjectX
             GlobalShare.GraphicsDevice.SetRenderTarget(cinemaTarget);
 
 			if (!GameWon && GlobalShare.LocalPlayer.Soldier.Active && GlobalShare.LocalPlayer.Soldier.Life > 0)
-				screenColor = _desatCurve.Evaluate((float)GlobalShare.LocalPlayer.Soldier.Life) / 100.0f;
+				screenColor = _desatCurve.Evaluate(GlobalShare.LocalPlayer.Soldier.Life) / 100.0f;
 			else
 			{
 				Discord.Utility.LinearClimb(ref screenColor, ref finalScreenColor,0.1f);

@@ -78,7 +78,7 @@ namespace ProjectX
                 // The builder is reused and cleared in place rather than rebuilt, so no new string
                 // is made per rank-up.
                 rankBuilder.Remove(0, rankBuilder.Length);
-                Utility.AppendWithoutGarbage(rankBuilder, (int)lvl);
+                Utility.AppendWithoutGarbage(rankBuilder, lvl);
                 // The banner shows for 1.75 units of the countdown; at .01 per frame that is 175
                 // Update calls, fading over the last 50.
                 rankElapsed = 1.75f;

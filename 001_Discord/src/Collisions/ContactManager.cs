@@ -150,7 +150,7 @@ namespace Discord.Collisions
 			{
 				if ((fixtureB.CollidesWith & fixtureA.Type) == fixtureA.Type)
 				{
-					if ((int) fixtureA.Type != 0)
+					if (fixtureA.Type != 0)
 					{
 						for (LinkedListNode<ContactEdge> edge = bodyB.GetContactList().First;
 							edge != null;
@@ -169,7 +169,7 @@ namespace Discord.Collisions
 			{
 				if ((fixtureA.CollidesWith & fixtureB.Type) == fixtureB.Type)
 				{
-					if ((int) fixtureB.Type != 0)
+					if (fixtureB.Type != 0)
 					{
 						for (LinkedListNode<ContactEdge> edge = bodyA.GetContactList().First;
 							edge != null;

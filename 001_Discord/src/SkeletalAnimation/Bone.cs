@@ -432,11 +432,11 @@ namespace Discord.SkeletalAnimation
                     _position = vec;
                     if (Parent == _skeleton.RootBone)
                     {
-                        _rotation = (float)Utility.AngleBetweenVectors(Vector2.Zero, _position);
+                        _rotation = Utility.AngleBetweenVectors(Vector2.Zero, _position);
                     }
                     else
                     {
-                        _rotation = (float)Utility.AngleBetweenVectors(Parent.Position, _position);
+                        _rotation = Utility.AngleBetweenVectors(Parent.Position, _position);
                     }
                 }
             }
@@ -462,12 +462,12 @@ namespace Discord.SkeletalAnimation
                 if (Parent.Id == 0) //child of root
                 {
                     _segmentLength = Vector2.Distance(Vector2.Zero, Position);
-                    _rotation = (float)Utility.AngleBetweenVectors(Vector2.Zero, Position);
+                    _rotation = Utility.AngleBetweenVectors(Vector2.Zero, Position);
                 }
                 else
                 {
                     _segmentLength = Vector2.Distance(Parent.Position, Position);
-                    _rotation = (float)Utility.AngleBetweenVectors(Parent.Position, Position);
+                    _rotation = Utility.AngleBetweenVectors(Parent.Position, Position);
                 }
             }
         }

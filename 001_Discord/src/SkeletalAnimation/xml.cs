@@ -62,14 +62,14 @@ namespace Discord.SkeletalAnimation
         {
             XmlElement root = Load(path).DocumentElement;
             string textureName = root.GetAttribute("texture");
-            Skeleton skeleton = ReadSkeleton(content.Load<Texture2D>(textureName), (XmlElement)root["bone"]);
+            Skeleton skeleton = ReadSkeleton(content.Load<Texture2D>(textureName), root["bone"]);
             skeleton.TextureName = textureName;
             skeleton.Name = Path.GetFileNameWithoutExtension(path);
 
             foreach (XmlElement a in root.GetElementsByTagName("attachment"))
             {
                 var attachment = new Attachment(a.GetAttribute("name"), skeleton,
-                    ReadSkeleton(skeleton.Texture, (XmlElement)a["bone"]));
+                    ReadSkeleton(skeleton.Texture, a["bone"]));
                 foreach (XmlElement m in a.GetElementsByTagName("mount"))
                 {
                     int id = int.Parse(m.GetAttribute("bone"));

@@ -86,7 +86,7 @@ namespace ProjectX.Audio
 
                 // With no tracked object the camera position is the listener; a sniping local
                 // soldier hears from his own position.
-                if((object)GlobalShare.Camera.TrackingPoly == null) 
+                if(GlobalShare.Camera.TrackingPoly == null) 
                 {
                     PersonWhoShouldHear = GlobalShare.Camera.Position;
                 }

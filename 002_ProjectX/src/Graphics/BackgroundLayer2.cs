@@ -84,7 +84,7 @@ namespace ProjectX.Graphics
                         var dstrect = new Vector2
                         {
                             X = (float)x + 1,
-                            Y = (float)y,
+                            Y = y,
                         };
 
                         float hw1 = (float)(frect.Width / 2f);

@@ -178,11 +178,11 @@ namespace ProjectX.ScreenManagment
                 var rotation = (float) gameTime.TotalGameTime.TotalSeconds * 4;
                 GraphicUtil.DrawRectangle(screenSpriteBatch, new Rectangle(0, 0, GlobalShare.NativeResolution.X, GlobalShare.NativeResolution.Y), new Color(0, 0, 0, 255));
 
-                color = new Color((int)255, (int)255, (int)255, (int)TransitionAlpha);
+                color = new Color(255, 255, 255, (int)TransitionAlpha);
 
                 // The label and icon use fixed pixel positions, not positions centred from the
                 // viewport.
-                screenSpriteBatch.DrawString(BigFont, loadmessage, new Vector2(520, 295), new Color((int)255, (int)255, (int)255, (int)TransitionAlpha), 0.0f, Vector2.Zero, 0.85f, SpriteEffects.None, 1);
+                screenSpriteBatch.DrawString(BigFont, loadmessage, new Vector2(520, 295), new Color(255, 255, 255, (int)TransitionAlpha), 0.0f, Vector2.Zero, 0.85f, SpriteEffects.None, 1);
                 screenSpriteBatch.Draw(busyTexture, new Vector2(725, 320), busySource, color, rotation, Origin, 1.0f,
                     SpriteEffects.None, 0.0f);
             }

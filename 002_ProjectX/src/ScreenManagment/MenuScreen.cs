@@ -64,7 +64,7 @@ namespace ProjectX.ScreenManagment
             var mousePosition = new Vector2(input.CurrentMouseState.X, input.CurrentMouseState.Y);
             // Hit boxes are shifted up half a line to match the half-line origin used in Draw.
             // With LineSpacing 40 and Scale 0.9, entry 2 starts at menuPosition.Y + 72 - 20 = +52.
-            var padding = (int) (ScreenManager.Font.LineSpacing / 2);
+            var padding = ScreenManager.Font.LineSpacing / 2;
             for (var i = 0; i < menuEntries.Count; i++)
             {
                 var strSize = ScreenManager.Font.MeasureString(menuEntries[i]) * Scale;
@@ -209,14 +209,14 @@ namespace ProjectX.ScreenManagment
                     sineAngle /= (float)Math.PI;
 
                     if (Locked)
-                        color = new Color((int)240, (int)65, (int)39, (int)TransitionAlpha);
+                        color = new Color(240, 65, 39, (int)TransitionAlpha);
                     else
                         color = Color.Lerp(new Color(240, 65, 39, (int)TransitionAlpha), Color.White, sineAngle);
                 }
 
                 // The half-line origin centres each entry vertically on pos.Y. GetIndexMouseOver
                 // relies on this offset.
-                var origin = new Vector2(0, (int) (ScreenManager.Font.LineSpacing / 2));
+                var origin = new Vector2(0, ScreenManager.Font.LineSpacing / 2);
                 var textSize = ScreenManager.Font.MeasureString(menuEntries[i]);
 
                 spritebatch.DrawString(ScreenManager.Font, menuEntries[i], pos, color, 0, origin, scale, SpriteEffects.None, 0);

@@ -187,7 +187,7 @@ namespace ProjectX.ScreenManagment
 
             ScreenManager.FadeBackBufferToBlack(spritebatch, TransitionAlpha * 2 / 3);
 
-            var color = new Color((int)255, (int)255, (int)255, (int)TransitionAlpha);
+            var color = new Color(255, 255, 255, (int)TransitionAlpha);
 
             // The box height follows TransitionAlpha through a cubic ease-in, reaching 145 + 25 =
             // 170 pixels when fully shown.
@@ -214,16 +214,16 @@ namespace ProjectX.ScreenManagment
             GraphicUtil.DrawButton(spritebatch, new Vector2(X + 135, usageY + 18), Buttons.A, .4f, color);
 
             if(overCancel)
-                color = new Color((int) 255, (int) 0, (int) 0, (int) TransitionAlpha);
+                color = new Color(255, 0, 0, (int) TransitionAlpha);
             else
-                color = new Color((int) 255, (int) 255, (int) 255, (int) TransitionAlpha);
+                color = new Color(255, 255, 255, (int) TransitionAlpha);
 
             spritebatch.DrawString(Font, usageCancel, new Vector2(X + 15, usageY), color, 0.0f, Vector2.Zero, .5f, SpriteEffects.None, 1);
 
             if (overAccept)
-                color = new Color((int) 255, (int) 0, (int) 0, (int) TransitionAlpha);
+                color = new Color(255, 0, 0, (int) TransitionAlpha);
             else
-                color = new Color((int) 255, (int) 255, (int) 255, (int) TransitionAlpha);
+                color = new Color(255, 255, 255, (int) TransitionAlpha);
 
             spritebatch.DrawString(Font, usageAccept, new Vector2(X + 150, usageY), color, 0.0f, Vector2.Zero, .5f, SpriteEffects.None, 1);
         }

@@ -79,7 +79,7 @@ namespace ProjectX.ScreenManagment
             // Color is a struct, so setting A changes only this local copy.
             color1.A = TransitionAlpha;
 
-            var color2 = new Color((int)255, (int)255, (int)255, (int)TransitionAlpha);
+            var color2 = new Color(255, 255, 255, (int)TransitionAlpha);
 
             var color = Color.Lerp(color1, color2, sineAngle);
 
@@ -96,7 +96,7 @@ namespace ProjectX.ScreenManagment
             // pixels below the title.
             textPosition2.Y = textPosition.Y + ScreenManager.Font.LineSpacing * scale + 10;
 
-            var color3 = new Color((int)255, (int)255, (int)255, (int)TransitionAlpha);
+            var color3 = new Color(255, 255, 255, (int)TransitionAlpha);
 
             // The box height eases toward 145 pixels as TransitionAlpha rises.
             var alpha = (int) Cubic.EaseIn(TransitionAlpha,
@@ -111,7 +111,7 @@ namespace ProjectX.ScreenManagment
 
             // The gray rectangle is one pixel taller at top and bottom and is drawn first, so the
             // black box on top leaves a thin gray border.
-            ScreenManager.DrawRectangle(spritebatch, new Rectangle(0, boxPosY - halfAlpha - 1, GlobalShare.NativeResolution.X, alpha + 2), new Color((int)80, (int)80, (int)80, (int)TransitionAlpha));
+            ScreenManager.DrawRectangle(spritebatch, new Rectangle(0, boxPosY - halfAlpha - 1, GlobalShare.NativeResolution.X, alpha + 2), new Color(80, 80, 80, (int)TransitionAlpha));
             GraphicUtil.DrawRectangle(spritebatch, boxRect, new Color(0, 0, 0));
 
             spritebatch.DrawString(ScreenManager.Font, message1, textPosition, color, 0, Vector2.Zero, scale, SpriteEffects.None, 1);

@@ -393,7 +393,7 @@ namespace ProjectX.Weapons
                     // half-width of the query box. For example, a soldier 100 away takes
                     // (300/400)*200 = 150. Soldiers in the box corners are further than 400, so
                     // damage is negative and skipped.
-                    float damage = ((400 - dist) / (float)400) * 200;
+                    float damage = ((400 - dist) / 400) * 200;
                     if (damage > 0)
                     {
                         GlobalShare.Layers.AddBlood(soldier.Position, soldier.Velocity);

@@ -84,8 +84,8 @@ namespace ProjectX.Gameplay.Soldier
             int tempByte1 = packetReader.ReadByte();
             // The low nibble was written first (X), but this reads Y first; each 4-bit value is
             // stored offset by 3, so 0..6 maps back to -3..3.
-            int LeftStickY = (int)Utility.ReadIntFromBitfield(ref tempByte1, 4) - 3;
-            int LeftStickX = (int)Utility.ReadIntFromBitfield(ref tempByte1, 4) - 3;
+            int LeftStickY = Utility.ReadIntFromBitfield(ref tempByte1, 4) - 3;
+            int LeftStickX = Utility.ReadIntFromBitfield(ref tempByte1, 4) - 3;
             LeftStick = new Vector2(LeftStickX, LeftStickY);
             // Steps -3..3 map back to the exact floats Serialize compares against: 1 is 0.25, 2 is
             // 0.65, 3 is 1.0, and 0 stays 0.
@@ -116,7 +116,7 @@ namespace ProjectX.Gameplay.Soldier
                 LeftStick.Y = 1.00f;
 
             // rightstick
-            float val = (float)packetReader.ReadByte() * MathHelper.TwoPi / 256f;
+            float val = packetReader.ReadByte() * MathHelper.TwoPi / 256f;
             RightStick = Utility.RadiansToVector2(val);
 
             // bitfield

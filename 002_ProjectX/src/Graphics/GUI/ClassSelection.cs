@@ -467,7 +467,7 @@ namespace ProjectX.Graphics.GUI
 
                     // Width comes from the red destroyer rectangle for both teams, so the green
                     // variant is assumed to share it.
-                    sb.Draw(destroyerTexture, new Vector2((float)(destroyerCenter - 164), yBase + 34), new Rectangle(srcdestroyerTexture.X, srcdestroyerTexture.Y, srcredDestroyerTexture.Width, 351), destroyerTextureTint, 0f, Vector2.Zero, .9f, SpriteEffects.None, 1f);
+                    sb.Draw(destroyerTexture, new Vector2(destroyerCenter - 164, yBase + 34), new Rectangle(srcdestroyerTexture.X, srcdestroyerTexture.Y, srcredDestroyerTexture.Width, 351), destroyerTextureTint, 0f, Vector2.Zero, .9f, SpriteEffects.None, 1f);
 
 
                     var buttonXConfirmPos = new Vector2(226, yBase + 380);

@@ -527,7 +527,7 @@ namespace ProjectX.Graphics.GUI
             Color TextAlphaColor = new Color(1.0f, 1.0f, 1.0f, _textAlpha);
 
             Color ColorBackground = new Color(60, 60, 60);
-            ColorBackground.A = (byte) 152;
+            ColorBackground.A = 152;
 
             float quickScoreWidth = 80;
 
@@ -678,7 +678,7 @@ namespace ProjectX.Graphics.GUI
 
                 //Health
                 Vector2 healthPosition = (font.MeasureString(health) / 2) * 1.0f;
-                sb.DrawString(font, health, new Vector2(quickScoreWidth + GlobalShare.UserOverscanX + 105f, (int)innerDrawBoxY + 18), HealthColorText, 0, healthPosition, 1, SpriteEffects.None, 1);
+                sb.DrawString(font, health, new Vector2(quickScoreWidth + GlobalShare.UserOverscanX + 105f, innerDrawBoxY + 18), HealthColorText, 0, healthPosition, 1, SpriteEffects.None, 1);
             }
             #endregion
 

@@ -112,7 +112,7 @@ namespace ProjectX.ScreenManagment.Screens
             else if (_llosses == 0)
                 _lwinPercent = 100;
             else
-                _lwinPercent = (int)(((float)_lWins / ((float)_lWins + (float)_llosses)) * 100);
+                _lwinPercent = (int)((_lWins / (_lWins + (float)_llosses)) * 100);
 
             _lKills = (int)data.OnlineStats.Kills;
             _lShotsF = (int)data.OnlineStats.ShotsFired;
@@ -387,8 +387,8 @@ namespace ProjectX.ScreenManagment.Screens
             color = new Color(64, 104, 141, (int)(255 * alpha));
             // The bar shows the share of XP earned out of XP earned plus XP still needed. With
             // 3000 and 3000: 3000 / 6000 * 698 = 349 pixels.
-            float divA = (float)_lXP + (float)_lNextRank;
-            int lengthA = (int)(((float)_lXP / divA) * 698);
+            float divA = _lXP + (float)_lNextRank;
+            int lengthA = (int)((_lXP / divA) * 698);
             // One pixel right of the 701-wide frame and at most 698 wide, so the fill sits inside
             // the frame drawn earlier. It is drawn last so it lies on top of the grey bar.
             rect = new Rectangle((int)_basePosition.X + 339, (int)_basePosition.Y + 319, lengthA, 20);

@@ -754,7 +754,7 @@ namespace ProjectX.ScreenManagment.Screens
                         int mouseOverIndex = GetIndexMouseOver(input);
                         bool overIndex = false;
                         // Hover is ignored while the game window is inactive.
-                        if (mouseOverIndex > -1 && ((Microsoft.Xna.Framework.Game)GlobalShare.Game).IsActive)
+                        if (mouseOverIndex > -1 && GlobalShare.Game.IsActive)
                         {
                             overIndex = true;
                             // A hovered row only takes the selection if the mouse has moved since

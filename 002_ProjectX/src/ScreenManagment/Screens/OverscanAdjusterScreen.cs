@@ -160,10 +160,10 @@ namespace ProjectX.ScreenManagment.Screens
 
             // Each arrow is pulled inward by half its scaled width so it stays inside the frame.
             // The arrows are rotated a quarter turn per side, starting at 0 for the top edge.
-            spritebatch.Draw(arrow, new Vector2(rectangle.Right - (arrowOrigin.X * arrowScale), (float)rectangle.Center.Y), srcarrow, adjusterColor, MathHelper.PiOver2, arrowOrigin, arrowScale, SpriteEffects.None, 1.0f);
-            spritebatch.Draw(arrow, new Vector2((float)rectangle.Center.X, rectangle.Y + (arrowOrigin.X * arrowScale)), srcarrow, adjusterColor, 0f, arrowOrigin, arrowScale, SpriteEffects.None, 1.0f);
-            spritebatch.Draw(arrow, new Vector2(rectangle.X + (arrowOrigin.X * arrowScale), (float)rectangle.Center.Y), srcarrow, adjusterColor, -MathHelper.PiOver2, arrowOrigin, arrowScale, SpriteEffects.None, 1.0f);
-            spritebatch.Draw(arrow, new Vector2((float)rectangle.Center.X, rectangle.Bottom - (arrowOrigin.X * arrowScale)), srcarrow, adjusterColor, -MathHelper.Pi, arrowOrigin, arrowScale, SpriteEffects.None, 1.0f);
+            spritebatch.Draw(arrow, new Vector2(rectangle.Right - (arrowOrigin.X * arrowScale), rectangle.Center.Y), srcarrow, adjusterColor, MathHelper.PiOver2, arrowOrigin, arrowScale, SpriteEffects.None, 1.0f);
+            spritebatch.Draw(arrow, new Vector2(rectangle.Center.X, rectangle.Y + (arrowOrigin.X * arrowScale)), srcarrow, adjusterColor, 0f, arrowOrigin, arrowScale, SpriteEffects.None, 1.0f);
+            spritebatch.Draw(arrow, new Vector2(rectangle.X + (arrowOrigin.X * arrowScale), rectangle.Center.Y), srcarrow, adjusterColor, -MathHelper.PiOver2, arrowOrigin, arrowScale, SpriteEffects.None, 1.0f);
+            spritebatch.Draw(arrow, new Vector2(rectangle.Center.X, rectangle.Bottom - (arrowOrigin.X * arrowScale)), srcarrow, adjusterColor, -MathHelper.Pi, arrowOrigin, arrowScale, SpriteEffects.None, 1.0f);
 
             spritebatch.DrawString(this.ScreenManager.Font, instructionsLine1, new Vector2(640f, 235f), Color.White, 0.0f, instructionsLine1Origin, .5f, SpriteEffects.None, 1);
             spritebatch.DrawString(this.ScreenManager.Font, controlsLine1, new Vector2(640f, 340f), Color.White, 0.0f, controlsLine1Origin, .5f, SpriteEffects.None, 1);

@@ -130,7 +130,7 @@ namespace ProjectX.ScreenManagment.Screens
                 null,
                 msgColor,
                 0f,
-                new Vector2((int)ScreenManager.SaveIconShadow.Width / 2, (int)ScreenManager.SaveIconShadow.Height / 2),
+                new Vector2(ScreenManager.SaveIconShadow.Width / 2, ScreenManager.SaveIconShadow.Height / 2),
                 wolo,
                 SpriteEffects.None,
                 0f);

@@ -636,7 +636,7 @@ namespace ProjectX.ScreenManagment.Screens
 				//Draw Skull
 				if (list[i].Soldier.Life <= 0)
 				{
-					skullTexture.Draw(sb, new Vector2(namePosition.X - skullTexture.Texture.Width, ((float)panelRect.Center.Y)), Color.White, 0f, .7f);
+					skullTexture.Draw(sb, new Vector2(namePosition.X - skullTexture.Texture.Width, panelRect.Center.Y), Color.White, 0f, .7f);
 				}
 
 				namePosition.Y += FontOrigin.Y + 4;

@@ -117,10 +117,10 @@ namespace ProjectX.ScreenManagment.Screens
 			Vector2 viewportSize = new Vector2(viewport.Width, viewport.Height);
 			Vector2 titleSize = ScreenManager.Font.MeasureString(Title) * messageScale;
 			Vector2 titlePosition = new Vector2((viewportSize.X - titleSize.X) / 2, 250.0f);
-			Vector2 menuSize = new Vector2(500, menu.Count * ((float)ScreenManager.Font.LineSpacing * 0.6f));
+			Vector2 menuSize = new Vector2(500, menu.Count * (ScreenManager.Font.LineSpacing * 0.6f));
 			Vector2 usageSize = ScreenManager.Font.MeasureString(usageText) * usageScale;
 			Vector2 usagePosition = (viewportSize - usageSize) / 2;
-			usagePosition.Y = titlePosition.Y + (float)ScreenManager.Font.LineSpacing * messageScale + menuSize.Y;
+			usagePosition.Y = titlePosition.Y + ScreenManager.Font.LineSpacing * messageScale + menuSize.Y;
 			Vector2 textPosition = titlePosition;
 			textPosition.Y += titleSize.Y;
 

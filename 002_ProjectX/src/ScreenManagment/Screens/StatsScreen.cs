@@ -391,8 +391,8 @@ namespace ProjectX.ScreenManagment.Screens
         public override void HandleInput(InputState input)
         {            
             // Handle mouse
-            Vector2 Mpos = new Vector2((float)GlobalShare.InputState.CurrentMouseState.X,
-                (float)GlobalShare.InputState.CurrentMouseState.Y);
+            Vector2 Mpos = new Vector2(GlobalShare.InputState.CurrentMouseState.X,
+                GlobalShare.InputState.CurrentMouseState.Y);
 
             // The hit box uses fixed screen coordinates and does not move with _basePosition. The
             // test below includes the Right and Bottom edges.

@@ -168,7 +168,7 @@ namespace ProjectX.ScreenManagment.Screens
 
         protected override void DrawEndResult(SpriteBatch sb)
         {
-            Vector2 position = new Vector2((int)(screenWidth / 2), (int)(screenHeight / 2));
+            Vector2 position = new Vector2(screenWidth / 2, screenHeight / 2);
 
             //Draw team logo, team won match text, and name of winning player
             int index = 0;

@@ -331,7 +331,7 @@ namespace Microsoft.Xna.Framework.Net
 
         public void Grow(int size)
         {
-            Data.MappedPointer = Marshal.ReAllocHGlobal(Data.MappedPointer, (IntPtr)size);
+            Data.MappedPointer = Marshal.ReAllocHGlobal(Data.MappedPointer, size);
             TotalSize = size;
         }
     }

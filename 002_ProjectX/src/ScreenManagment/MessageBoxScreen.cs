@@ -101,8 +101,8 @@ namespace ProjectX.ScreenManagment
 
             if (GlobalShare.Game.IsActive)
             {
-                var cancelSize = ScreenManager.Font.MeasureString(usageCancel) * .5f;
-                var okSize = ScreenManager.Font.MeasureString(usageAccept) * .5f;
+                var cancelSize = ScreenManager.Font.MeasureString(usageCancel) * usageScale;
+                var okSize = ScreenManager.Font.MeasureString(usageAccept) * usageScale;
 
                 // The X values 543 and 678 match where Draw puts the labels (528 + 15 and 528 +
                 // 150), and the 0.5 size matches the draw scale. Change them together.
@@ -218,14 +218,14 @@ namespace ProjectX.ScreenManagment
             else
                 color = new Color(255, 255, 255, (int) TransitionAlpha);
 
-            spritebatch.DrawString(Font, usageCancel, new Vector2(X + 15, usageY), color, 0.0f, Vector2.Zero, .5f, SpriteEffects.None, 1);
+            spritebatch.DrawString(Font, usageCancel, new Vector2(X + 15, usageY), color, 0.0f, Vector2.Zero, usageScale, SpriteEffects.None, 1);
 
             if (overAccept)
                 color = new Color(255, 0, 0, (int) TransitionAlpha);
             else
                 color = new Color(255, 255, 255, (int) TransitionAlpha);
 
-            spritebatch.DrawString(Font, usageAccept, new Vector2(X + 150, usageY), color, 0.0f, Vector2.Zero, .5f, SpriteEffects.None, 1);
+            spritebatch.DrawString(Font, usageAccept, new Vector2(X + 150, usageY), color, 0.0f, Vector2.Zero, usageScale, SpriteEffects.None, 1);
         }
 
         public override void DrawAdditive(SpriteBatch screenSpriteBatch, GameTime gameTime)

@@ -589,7 +589,7 @@ namespace Discord.SkeletalAnimation
                                 if (_modifiedBlendedRotation != 0)
                                 {
                                     float rot = _defaultRotation + _modifiedBlendedRotation;
-                                    var angleDiff = Utility.FAngleDiff(rot, _rotation, false);
+                                    var angleDiff = Math.Abs(Utility.FAngleDiff(rot, _rotation, false));
                                     //If we are too close, snap it and dont perform the animation!
                                     if (angleDiff > 0.5f)
                                     {
@@ -668,16 +668,17 @@ namespace Discord.SkeletalAnimation
 
         /// <summary>
         /// Moves the bone and its subtree to the new relative position. It recalculates length and
-        /// angle from the parent; the root gets length 0.
+        /// angle from the parent, or from zero under the root; the root gets length 0.
         /// </summary>
         public void OffsetPosition(Vector2 position)
         {
             float dist = 0;
             if (Id != 0)
             {
-                dist = Vector2.Distance(Parent.Position, position);
+                Vector2 from = Parent.Id != 0 ? Parent.Position : Vector2.Zero;
+                dist = Vector2.Distance(from, position);
                 MovePosition(Vector2.Subtract(position, Position));
-                _rotation = Utility.AngleBetweenVectors(Parent.Position, (position));
+                _rotation = Utility.AngleBetweenVectors(from, (position));
             }
 
             _segmentLength = dist;
@@ -685,15 +686,15 @@ namespace Discord.SkeletalAnimation
         }
 
         /// <summary>
-        /// Only the bone this is called on stores its defaults. The recursion passes child bones as
-        /// arguments but still writes to this instance.
+        /// Stores the current rotation and segment length as the defaults of this bone and of every
+        /// bone below it.
         /// </summary>
         public void SaveDefaults(Bone b)
         {
             for (var i = 0; i < b.Children.Count; i++)
             {
                 var child = b.Children[i];
-                SaveDefaults(child);
+                child.SaveDefaults(child);
             }
             _defaultRotation = Rotation;
             _defaultSegmentLength = SegmentLength;

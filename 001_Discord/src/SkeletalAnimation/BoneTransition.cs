@@ -244,8 +244,7 @@ namespace Discord.SkeletalAnimation
         }
 
         /// <summary>
-        /// Step does not clamp tickamount. Past TotalTicks the angle keeps growing at the same
-        /// rate, whereas PriorityStep stops it at the end.
+        /// Past TotalTicks the angle holds at the end, as in PriorityStep.
         /// </summary>
         public void Step(BoneTransition _keyFrame, float tickamount, bool blend)
         {
@@ -261,6 +260,10 @@ namespace Discord.SkeletalAnimation
             }
             else
             {
+                if (tickamount >= _keyFrame.TotalTicks)
+                {
+                    tickamount = _keyFrame.TotalTicks;
+                }
                 float RotDelta = tickamount * _rotationsPerTick;
                 float angle = _firstFrame + RotDelta;
 

@@ -80,6 +80,29 @@ namespace ProjectX.Tests.Engine
         }
 
         [Fact]
+        public void BonesSaveDefaultsForTheWholeTreeMeasureFromZeroUnderTheRootAndEaseFarBlends()
+        {
+            Skeleton arm = OpenArm(new NoAssets());
+            Bone shoulder = arm.RootBone.GetChild(BoneType.RShoulder);
+            Bone hand = arm.RootBone.GetChild(BoneType.RightHand);
+            hand.Rotation = 1;
+            hand.SegmentLength = 25;
+            arm.RootBone.SaveDefaults(arm.RootBone);
+            Assert.Equal(1, hand.DefaultRotation);
+
+            // The root stands at (100,50), but bones under it are placed from zero.
+            shoulder.OffsetPosition(new Vector2(0, 20));
+            Assert.Equal(20, shoulder.SegmentLength, 3);
+            Assert.Equal(MathHelper.PiOver2, shoulder.Rotation, 3);
+
+            // A blend far below the current angle eases 5% of the way, as one far above does.
+            shoulder.Rotation = shoulder.DefaultRotation;
+            shoulder.ModifiedBlendedRotation = -1.5f;
+            arm.Update(1 / 60f, true);
+            Assert.Equal(-0.075f, shoulder.Rotation, 3);
+        }
+
+        [Fact]
         public void AnimationMovesItsBonesFiresFrameChangesAndEndsWhenOneShot()
         {
             Skeleton arm = OpenArm(new NoAssets());
@@ -99,6 +122,26 @@ namespace ProjectX.Tests.Engine
             Bone shoulder = arm.RootBone.GetChild(BoneType.RShoulder);
             Assert.Equal(MathHelper.PiOver2, shoulder.Rotation, 3);
             Assert.Equal(new Vector2(100, 60), shoulder.WorldPosition);
+        }
+
+        [Fact]
+        public void ATransitionShorterThanItsFrameHoldsItsLastAngle()
+        {
+            Skeleton arm = OpenArm(new NoAssets());
+            Animation raise = xml.OpenAnimation(arm, Write("hold.an",
+                "<animation ticksPerFrame=\"4\" frames=\"2\" playType=\"OneShot\">" +
+                "<frame index=\"0\"><bone boneID=\"1\" totalTicks=\"1\"><rotation first=\"0\" last=\"0.5\"/></bone></frame>" +
+                "</animation>"));
+            raise.Play();
+            Bone shoulder = arm.RootBone.GetChild(BoneType.RShoulder);
+            var angles = new List<float>();
+            for (int i = 0; i < 6 && raise.Active; i++)
+            {
+                arm.Update(1 / 60f, true);
+                angles.Add(shoulder.Rotation);
+            }
+            Assert.Equal(0.5f, angles[angles.Count - 1], 3);
+            Assert.All(angles, a => Assert.True(a <= 0.5001f, "angle " + a));
         }
 
         [Fact]

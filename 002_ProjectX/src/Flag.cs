@@ -220,9 +220,9 @@ namespace ProjectX
 			if(hit != null)
 			{
 				onGround = true;
-				// Shifts Y by the gap between the pole's bottom and the hit point, and stops
-				// further falling.
-				Position = new Vector2(Position.X, Position.Y + (((Position.Y+halfHeight) - hitPosition.Y)));
+				// Lifts Y by the gap between the pole's bottom and the hit point, so the pole rests
+				// on the ground, and stops further falling.
+				Position = new Vector2(Position.X, Position.Y - (((Position.Y+halfHeight) - hitPosition.Y)));
 			}
 		}
 

@@ -2,7 +2,7 @@ using System;
 namespace ProjectX.Graphics
 {
     /// <summary>
-    /// Parallax is 9, which sets the same bit as Scroller plus its own bit of 8.
+    /// Parallax has its own bit of 8, so it can be combined with Scroller.
     /// </summary>
     [Flags]
     public enum BackLayerType
@@ -11,6 +11,6 @@ namespace ProjectX.Graphics
         Scroller = 1,
         ScrollerB = 2,
         Center = 4,
-        Parallax = 9
+        Parallax = 8
     }
 }

@@ -355,16 +355,16 @@ namespace ProjectX.Graphics
             {
                 case Material.Metal:
                 case Material.MetalIndustrial:
+                    min = 9;
+                    max = 11;
+                    break;
+                case Material.Concrete:
                     min = 5;
                     max = 8;
                     break;
-                case Material.Concrete:
+                case Material.Wood:
                     min = 0;
                     max = 4;
-                    break;
-                case Material.Wood:
-                    min = 9;
-                    max = 11;
                     break;
             }
 

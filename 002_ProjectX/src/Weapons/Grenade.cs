@@ -345,10 +345,10 @@ namespace ProjectX.Weapons
 
         private bool Collisions(Polygon p)
         {
-            // A grenade that explodes while still held always deals 100 to its own owner,
-            // whichever polygon the query handed in. It returns true, unlike every other path
-            // here.
-            if (IsCooking)
+            // A grenade that explodes while still held deals 100 to its own owner when the query
+            // hands in the owner's polygon; every other soldier takes the blast as usual. It
+            // returns true, unlike every other path here.
+            if (IsCooking && p._body.Tag == Owner)
             {
                 Owner.Damage(Owner, DamageType.Grenade, 100);
                 return true;

@@ -196,7 +196,7 @@ namespace ProjectX.Weapons
                 DebrisManagment.SpawnDebris(Ejection.WorldPosition, frdfwe, DebrisType.GoldShell);
             }
 
-            GlobalShare.ParticleEffectManager1.SpawnEffect(ParticleEffectType.Blood, Muzzle);
+            GlobalShare.ParticleEffectManager1.SpawnEffect(ParticleEffectType.MuzzleFlash, Muzzle);
 
             // A non-null CheckShoot result means the target is close enough to resolve now, so the
             // projectile is ended at the hit point.

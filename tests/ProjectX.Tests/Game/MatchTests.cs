@@ -7,6 +7,9 @@ using ProjectX;
 using ProjectX.Entity.AI;
 using ProjectX.Gameplay;
 using ProjectX.Gameplay.Soldier;
+using ProjectX.Graphics;
+using ProjectX.Weapons;
+using Discord.Particles;
 using ProjectX.ScreenManagment;
 using ProjectX.ScreenManagment.Screens;
 using Xunit;
@@ -81,6 +84,11 @@ namespace ProjectX.Tests.Game
         public void DeathmatchOnBridgePlaysWithBotsAndEndsOnTheScoreLimit()
         {
             World world = StartMatch(GameType.Deathmatch, "Bridge", 7);
+            // The hills scroll by their own speed, not with the camera.
+            BackgroundLayer hills = GlobalShare.Layers.CenteredBacks.First(b => b.BackType == BackLayerType.Scroller);
+            float hillsX = hills.sprite.Position.X;
+            g.Frames(30);
+            Assert.InRange(hills.sprite.Position.X - hillsX, 1, 12);
             g.Until(() => world.AImanager.AiUnits.Any(bot => bot.Active && bot.Current != null), 600);
             var firstNodes = world.AImanager.AiUnits.ToDictionary(bot => bot, bot => bot.Current);
             // The bots walk the waypoint graph: one of them reaches another waypoint.
@@ -127,6 +135,16 @@ namespace ProjectX.Tests.Game
             FlagBase home = red ? world.FlagBaseRed : world.FlagBaseBlue;
             int score = RulesEngine.GetScore(GlobalShare.LocalPlayer.Team);
 
+            // A flag dropped where the soldier stood comes to rest with its pole on the ground.
+            g.Until(() => me.IsOnGround, 300);
+            Vector2 stood = me.Position;
+            me.Position = home.Position - new Vector2(0, 80);
+            typeof(Flag).GetMethod("Drop", BindingFlags.NonPublic | BindingFlags.Instance, new[] { typeof(Vector2) })
+                .Invoke(enemyFlag, new object[] { stood });
+            g.Until(() => (bool)typeof(Flag).GetField("onGround", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(enemyFlag), 120);
+            float pole = (float)typeof(Flag).GetField("halfHeight", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(enemyFlag);
+            Assert.Equal(stood.Y + Soldier.HalfHeight, enemyFlag.Position.Y + pole, 0);
+
             g.Until(() => { me.Position = enemyFlag.Position; return enemyFlag.Carrier == me; }, 300);
             Assert.Equal(FlagState.EnRoute, enemyFlag.State);
             g.Until(() => { me.Position = home.Position - new Vector2(0, 80); return RulesEngine.GetScore(GlobalShare.LocalPlayer.Team) == score + 1; }, 300);
@@ -172,12 +190,20 @@ namespace ProjectX.Tests.Game
                 return GlobalShare.LocalPlayer.MatchStats.PacksCollected == packs + 1;
             }, 300);
             Assert.Equal(75, me.Life);
-            g.Until(() => bot.Active && bot.Life > 0, 900);
+            g.Until(() => bot.Active && bot.Life > 0 && !bot.IsInvincible, 900);
+
+            // A grenade held until it goes off also hurts the soldier beside its owner.
+            me.Life = 10000;
+            g.Play(() =>
+            {
+                bot.Position = me.Position + new Vector2(me.FacingDirection == Facing.Right ? 60 : -60, 0);
+                return bot.Life < 100;
+            }, 5, Keys.G);
             g.QuitMatch();
         }
 
         [Fact]
-        public void TheSoldierWalksJumpsSwitchesWeaponsReloadsAndThrowsAGrenadeFromTheKeyboard()
+        public void TheSoldierWalksJumpsFiresSwitchesWeaponsReloadsAndThrowsAGrenadeFromTheKeyboard()
         {
             StartMatch(GameType.Deathmatch, "Bridge", 0);
             Soldier me = GlobalShare.LocalPlayer.Soldier;
@@ -191,6 +217,33 @@ namespace ProjectX.Tests.Game
             g.Until(() => !me.IsOnGround, 30);
             g.Until(() => me.IsOnGround, 300);
             var first = me.WeaponManager.SelectedWeapon;
+
+            // A rifle round flashes at the muzzle.
+            Assert.IsType<WeaponAk47>(first);
+            g.Until(() => first.State == WeaponState.Ready, 300);
+            g.Frames(20);
+            first.Fire(false);
+            var requests = ((System.Collections.IEnumerable)typeof(ParticleEffectManager).GetField("RequestCache", BindingFlags.NonPublic | BindingFlags.Instance)
+                .GetValue(GlobalShare.ParticleEffectManager1)).Cast<object>().Select(r => (ParticleEffectType)r.GetType().GetField("EffectType").GetValue(r)).ToList();
+            Assert.Contains(ParticleEffectType.MuzzleFlash, requests);
+            Assert.DoesNotContain(ParticleEffectType.Blood, requests);
+
+            // Holes come from the hit surface's own textures: wood, concrete and metal, in load order.
+            var materials = new[] { Material.Wood, Material.Concrete, Material.Metal };
+            for (int i = 0; i < materials.Length; i++)
+                GlobalShare.Layers.AddBulletHole(new Vector2(-9000 + 100 * i, -9000), Vector2.UnitX, materials[i]);
+            g.Frames(2);
+            var holes = ((System.Collections.IEnumerable)typeof(Layers).GetField("BulletHoleLocations", BindingFlags.NonPublic | BindingFlags.Instance)
+                .GetValue(GlobalShare.Layers)).Cast<object>().Select(h => new
+                {
+                    Position = (Vector2)h.GetType().GetField("Position").GetValue(h),
+                    Sprite = (int)h.GetType().GetField("Sprite").GetValue(h),
+                }).Where(h => h.Position.Y == -9000).OrderBy(h => h.Position.X).Select(h => h.Sprite).ToList();
+            Assert.Equal(3, holes.Count);
+            Assert.InRange(holes[0], 0, 4);
+            Assert.InRange(holes[1], 5, 8);
+            Assert.InRange(holes[2], 9, 11);
+
             g.Press(Keys.Q);
             g.Until(() => me.WeaponManager.SelectedWeapon != first, 300);
             g.Until(() => me.WeaponManager.SelectedWeapon.State == ProjectX.Weapons.WeaponState.Ready, 300);

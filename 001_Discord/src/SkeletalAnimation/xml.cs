@@ -95,8 +95,7 @@ namespace Discord.SkeletalAnimation
             root.Id = 0;
             foreach (Bone b in bones)
                 b.CalcSegment();
-            foreach (Bone b in bones)
-                b.SaveDefaults(b);
+            root.SaveDefaults(root);
             return skeleton;
         }
 
